@@ -1,0 +1,7 @@
+namespace Tempest.Client
+{
+    /// <summary>
+    /// Signature for events concerning a GDI bitmap.
+    /// </summary>
+    public delegate void GdiBitmapEventDelegate(GdiBitmap bitmap);
+}

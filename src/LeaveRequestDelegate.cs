@@ -1,0 +1,7 @@
+namespace Tempest.Client
+{
+    /// <summary>
+    /// Signature for a request to leave a board.
+    /// </summary>
+    public delegate void LeaveRequestDelegate(BoardControl board);
+}

@@ -1,0 +1,7 @@
+namespace Tempest.Client
+{
+    /// <summary>
+    /// Signature for raising a lobby update.
+    /// </summary>
+    public delegate void LobbyUpdatedDelegate(Lobby lobby);   
+}

@@ -1,0 +1,7 @@
+namespace Tempest.Client
+{
+    /// <summary>
+    /// Signature for a private message from a sender.
+    /// </summary>
+    public delegate void PrivateMessageEventDelegate(string sender, string message);   
+}

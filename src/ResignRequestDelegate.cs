@@ -1,0 +1,7 @@
+namespace Tempest.Client
+{
+    /// <summary>
+    /// Signature for a resignation request.
+    /// </summary>
+    public delegate void ResignRequestDelegate(BoardControl board);
+}
