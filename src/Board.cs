@@ -448,8 +448,8 @@ namespace Tempest.Client
         protected void OnPieceCaptureRevoked(Piece piece)
         {
             piece.IsAlive = true;
-            // Revoking a capture also restores the piece's type to OriginalType.
-            piece.Type = piece.OriginalType;
+            // Revoking a capture restores the type the piece had, a promotion included.
+            piece.Type = piece.PromotedType;
 
             if (CaptureRevoked != null)
             { CaptureRevoked(piece); }

@@ -62,12 +62,11 @@ namespace Tempest.Client
 				switch(GameType)
 				{
 					case GameType.Standard: return 2;
-					case GameType.Smallhouse: return 2;
+					case GameType.StandardFourWay: return 2;
 					case GameType.Crazyhouse: return 2;
-					case GameType.FourWaySmallhouse: return 4;
-					case GameType.FourWayCrazyhouse: return 4;
-					case GameType.Dodgephouse: return 2;
-					case GameType.FourWayDodgephouse: return 4;
+					case GameType.FourPlayerStandard: return 4;
+					case GameType.FourPlayerCrazyhouse: return 4;
+					case GameType.Bughouse: return 4;
 				}
 				// Unknown game types allow no players.
 				return 0;

@@ -10,7 +10,7 @@ namespace Tempest.Client
     {
         static byte[] entropy = new byte[] { 0x00, 0x00, 0x00, 0x00, 0x00 };
         static string appDataPath = Program.AppDataPath;
-        static string accountFilePath = appDataPath + "\\account";
+        static string accountFilePath = Path.Combine(appDataPath, "account");
 
         public delegate void DisconnectDelegate();
         public delegate void LoginResultDelegate(bool connected, Tempest.Messages.ConnectionStatusEnum status);
@@ -20,7 +20,7 @@ namespace Tempest.Client
         private byte[] passwordHash;
 
         public string UserName { get { return nameBox.Text; } }
-        public string Server { get { return "server.chessclub.example"; } }
+        public string Server { get { return Settings.ServerHost; } }
 
         SHA256Managed hasher = new SHA256Managed();
 
@@ -222,8 +222,9 @@ namespace Tempest.Client
                 using (FileStream fs = File.Open(accountFilePath, FileMode.Create))
                 {
                     BinaryWriter bw = new BinaryWriter(fs);
-                    bw.Write(nameBox.Text.Length);
-                    bw.Write(Util.GetBytes(nameBox.Text));
+                    byte[] name = Util.GetBytes(nameBox.Text);
+                    bw.Write(name.Length);
+                    bw.Write(name);
                     byte[] hashStore = ProtectedData.Protect(passwordHash, entropy, DataProtectionScope.CurrentUser);
                     bw.Write(hashStore.Length);
                     bw.Write(hashStore);

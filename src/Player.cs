@@ -21,6 +21,11 @@ namespace Tempest.Client
 
 	public class Player
 	{
+		public const int Position0 = 0;
+		public const int Position1 = 1;
+		public const int Position2 = 2;
+		public const int Position3 = 3;
+
 		readonly int playerId;
 		readonly string name;
 		readonly bool isAdmin;

@@ -139,14 +139,14 @@ namespace Tempest.Client
 			// Rows are 20 pixels high, which the 11 pixel rating square and the text offset of 2
 			// are laid out to fit.
 			ItemHeight = 20;
+			// Items are drawn by OnDrawItem, also where the base list box paints them itself.
+			DrawMode = DrawMode.OwnerDrawFixed;
 
 			itemFont = new Font( new FontFamily( "Microsoft Sans Serif" ),
 				10.0f, FontStyle.Regular
 			);
 
 			itemBrush = new SolidBrush( Color.Black );
-
-			Sorted = true;
 
 			toolTip = new ToolTip( components );
 			// The tooltip Tag holds the PlayerId being shown, and -1 means none; OnMouseMove casts
@@ -190,6 +190,9 @@ namespace Tempest.Client
 			sortItem.DropDownItems.Add( sortByRatingItem );
 
 			ContextMenuStrip = contextMenu;
+
+			// Sorting reads the sort items, so it is switched on once they exist.
+			Sorted = true;
 		}
 
 		/// <summary>

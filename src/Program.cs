@@ -7,15 +7,15 @@ namespace Tempest.Client
 {
     static class Program
     {
-        private static string appDataPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\Tempest";
+        private static string appDataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Tempest");
         private static string desktopPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
         private static string startMenuPath = Environment.GetFolderPath(Environment.SpecialFolder.StartMenu);
-        private static string tempestExePath = appDataPath + "\\Tempest.exe";
-        private static string gruntDllPath = appDataPath + "\\Grunt.dll";
-        private static string messagesDllPath = appDataPath + "\\Tempest.Messages.dll"; 
-        private static string versionFilePath = appDataPath + "\\version.xml";
-        private static string settingsFilePath = appDataPath + "\\settings.xml";
-        private static string websiteAppPath = "http://www.chessclub.example/Tempest";
+        private static string tempestExePath = Path.Combine(appDataPath, "Tempest.exe");
+        private static string gruntDllPath = Path.Combine(appDataPath, "Grunt.dll");
+        private static string messagesDllPath = Path.Combine(appDataPath, "Tempest.Messages.dll"); 
+        private static string versionFilePath = Path.Combine(appDataPath, "version.xml");
+        private static string settingsFilePath = Path.Combine(appDataPath, "settings.xml");
+        private static string websiteAppPath = Settings.WebsiteAppPath;
         private static string webVersionFilePath = websiteAppPath + "/version.xml";
 
         public static string VersionString { get { return Assembly.GetEntryAssembly().GetName().Version.ToString(); } }
@@ -33,7 +33,7 @@ namespace Tempest.Client
 
         public static string GetLocalAppFile(string filename)
         {
-            return appDataPath + "\\" + filename;
+            return Path.Combine(appDataPath, filename);
         }
 
 
@@ -94,8 +94,8 @@ namespace Tempest.Client
 
             WriteNewFileVersionList();
 
-            CreateShortcut(tempestExePath, desktopPath + "\\Tempest.lnk");
-            CreateShortcut(tempestExePath, startMenuPath + "\\Tempest.lnk"); ;
+            CreateShortcut(tempestExePath, Path.Combine(desktopPath, "Tempest.lnk"));
+            CreateShortcut(tempestExePath, Path.Combine(startMenuPath, "Tempest.lnk")); ;
 
             UpdateForm updateForm = new UpdateForm();
             updateForm.Load += new EventHandler(updateForm_Load);

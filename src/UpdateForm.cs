@@ -211,7 +211,7 @@ namespace Tempest.Client {
                     if (versionAttribute == null) {
                         outOfDateFiles.Add(filenameAttribute.Value);
                     } else {
-                        string localFileName = Program.AppDataPath + "\\" + filenameAttribute.Value;
+                        string localFileName = Path.Combine(Program.AppDataPath, filenameAttribute.Value);
                         if (!File.Exists(localFileName)) {
                             outOfDateFiles.Add(filenameAttribute.Value);
                         } else {
@@ -349,6 +349,10 @@ namespace Tempest.Client {
         }
 
         private void AllDownloadsComplete() {
+            // A progress report that arrives after the last file must not reach a closed form.
+            if (this.downloader != null) {
+                this.downloader.DownloadProgressChanged -= new DownloadProgressChangedEventHandler(downloader_DownloadProgressChanged);
+            }
             try {
                 // write new version file
                 FileStream fs = File.Open(Program.VersionFilePath, FileMode.Create);

@@ -3,7 +3,6 @@ using System.Drawing;
 using Tempest.Messages;
 namespace Tempest.Client.Interface
 {	
-	public delegate void PieceStackDelegate(PieceStackButton button);
 	/// <summary>
 	/// Button that shows one player's stock of one droppable piece type; the bitmap is hidden at
 	/// zero and a count is drawn only from two up.

@@ -34,19 +34,19 @@ namespace Tempest {
         #region GetSetup
 
         /// <summary>
-        /// Doubles shares the four-way arrangement, and the first three kinds share the classic
-        /// arrangement. Any other value gets an empty list rather than an exception, so callers
+        /// Both four-player modes share the four-way arrangement, and the three two-player modes share
+        /// the classic arrangement. Any other value gets an empty list rather than an exception, so callers
         /// must handle a board with no pieces. Every call builds a fresh list, so a caller may
         /// change it without affecting later calls.
         /// </summary>
         public static List<Piece> GetSetup(GameType gameType) {
             switch (gameType) {
                 case GameType.Standard:
-                case GameType.Zero:
-                case GameType.Bloodthirst:
+                case GameType.StandardFourWay:
+                case GameType.Crazyhouse:
                     return GetStandardSetup();
-                case GameType.FourWay:
-                case GameType.Doubles:
+                case GameType.FourPlayerStandard:
+                case GameType.FourPlayerCrazyhouse:
                     return GetFourWaySetup();
                 case GameType.Bughouse:
                     return GetBughouseSetup();

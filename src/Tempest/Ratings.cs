@@ -24,12 +24,12 @@ namespace Tempest
 			Abort
 		}
 		/// <summary>
-		/// Maps a player's reported status to a rating outcome; Loss and Timeout map to Win, Draw
+		/// Maps a player's reported status to a rating outcome; Win and Timeout map to Win, Draw
 		/// and Abort keep their meaning, anything else is Loss.
 		/// </summary>
 		public static WinLossDraw GetWinLossDraw(Messages.PlayerResult status)
 		{
-			if(status == Messages.PlayerResult.Loss || status == Messages.PlayerResult.Timeout)
+			if(status == Messages.PlayerResult.Win || status == Messages.PlayerResult.Timeout)
 			{
 				return WinLossDraw.Win;
 			}
