@@ -71,8 +71,10 @@ namespace Tempest.Client
 			if (me.IsSeated)
 				perspective = me.Position;
 			this.isReady = false;
-			InitializeComponent(); // only handles non-gameplay components
+			// The controls exist before the designer settings, which can already resize and
+			// arrange the board.
 			this.InitializeControls();
+			InitializeComponent(); // only handles non-gameplay components
 
 			this.Dock = DockStyle.Fill;
 			this.PerformLayout();
