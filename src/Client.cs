@@ -248,7 +248,11 @@ namespace Tempest.Client
             if (connection != null)
                 connection.Close();
             if (disposing)
+            {
+                // Reset stops the notifier's fading, which would otherwise go on after it is gone.
+                notifier.Reset(this);
                 notifier.Dispose();
+            }
             base.Dispose(disposing);
         }
 
