@@ -42,37 +42,53 @@ namespace Tempest.Tests
             server = null;
         }
 
-        /// <summary>
-        /// Serves a folder over HTTP on 127.0.0.1:8124, the update site that settings.xml names.
-        /// </summary>
-        public static System.Net.HttpListener ServeSite(string folder)
+        private static System.Net.HttpListener site;
+        private static string siteFolder;
+
+        private class SiteFolder : IDisposable
         {
-            System.Net.HttpListener listener = new System.Net.HttpListener();
-            listener.Prefixes.Add("http://127.0.0.1:8124/");
-            listener.Start();
-            AsyncCallback serve = null;
-            serve = result =>
+            public void Dispose()
             {
-                System.Net.HttpListenerContext context;
-                try { context = listener.EndGetContext(result); }
-                catch (Exception) { return; }
-                listener.BeginGetContext(serve, null);
-                string file = Path.Combine(folder, context.Request.Url.AbsolutePath.TrimStart('/'));
-                if (File.Exists(file))
+                siteFolder = null;
+            }
+        }
+
+        /// <summary>
+        /// Serves a folder over HTTP on 127.0.0.1:8124, the update site that settings.xml names,
+        /// until the result is disposed; then every address answers 404. One listener serves the
+        /// whole run, so no test waits for a closed one to let go of the port.
+        /// </summary>
+        public static IDisposable ServeSite(string folder)
+        {
+            if (site == null)
+            {
+                site = new System.Net.HttpListener();
+                site.Prefixes.Add("http://127.0.0.1:8124/");
+                site.Start();
+                AsyncCallback serve = null;
+                serve = result =>
                 {
-                    byte[] data = File.ReadAllBytes(file);
-                    context.Response.ContentLength64 = data.Length;
-                    if (context.Request.HttpMethod != "HEAD")
-                        context.Response.OutputStream.Write(data, 0, data.Length);
-                }
-                else
-                {
-                    context.Response.StatusCode = 404;
-                }
-                context.Response.Close();
-            };
-            listener.BeginGetContext(serve, null);
-            return listener;
+                    System.Net.HttpListenerContext context = site.EndGetContext(result);
+                    site.BeginGetContext(serve, null);
+                    string current = siteFolder;
+                    string file = current == null ? null : Path.Combine(current, context.Request.Url.AbsolutePath.TrimStart('/'));
+                    if (file != null && File.Exists(file))
+                    {
+                        byte[] data = File.ReadAllBytes(file);
+                        context.Response.ContentLength64 = data.Length;
+                        if (context.Request.HttpMethod != "HEAD")
+                            context.Response.OutputStream.Write(data, 0, data.Length);
+                    }
+                    else
+                    {
+                        context.Response.StatusCode = 404;
+                    }
+                    context.Response.Close();
+                };
+                site.BeginGetContext(serve, null);
+            }
+            siteFolder = folder;
+            return new SiteFolder();
         }
 
         public static void WriteVersions(string file, params string[] nameAndVersion)

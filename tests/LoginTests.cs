@@ -15,7 +15,7 @@ namespace Tempest.Tests
         /// <summary>
         /// An update site whose list matches the local one, so Connect goes on to log in.
         /// </summary>
-        private static HttpListener UpToDateSite()
+        private static IDisposable UpToDateSite()
         {
             string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
             Harness.WriteVersions(Path.Combine(folder, "version.xml"), "settings.xml", "1");
