@@ -117,5 +117,27 @@ namespace Tempest.Tests
                 Assert.Equal("Draw", Harness.Field(Harness.Board(carol), "winnerText"));
             }
         }
+
+        [Fact]
+        public void ResignationAndLeavingEndTheGame()
+        {
+            using (Client.Client alice = Harness.Login("alice"))
+            using (Client.Client bob = Harness.Login("bob"))
+            {
+                StartGame(GameType.StandardFourWay, false, alice, bob);
+                Harness.Button(Harness.Board(bob), "Resign").PerformClick();
+                Assert.True(Harness.Pump(() => "alice wins!".Equals(Harness.Field(Harness.Board(alice), "winnerText"))));
+                Assert.True(Harness.Pump(() => Harness.Chat(alice).Contains("alice: Win, bob: Resign")));
+                foreach (Client.Client player in new[] { alice, bob })
+                {
+                    Assert.True(Harness.Pump(() => Harness.Button(Harness.Board(player), "Start Game").Enabled));
+                    Harness.Button(Harness.Board(player), "Start Game").PerformClick();
+                }
+                Assert.True(Harness.Pump(() => Harness.GameBoard(alice).IsActive));
+                Harness.Button(Harness.Board(bob), "Leave Table").PerformClick();
+                Assert.True(Harness.Pump(() => "Aborted".Equals(Harness.Field(Harness.Board(alice), "winnerText"))));
+                Assert.True(Harness.Pump(() => Harness.Board(bob) == null));
+            }
+        }
     }
 }
