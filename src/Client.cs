@@ -402,11 +402,20 @@ namespace Tempest.Client
             }
         }
 
+        /// <summary>
+        /// Finds the table and the player a message names; false when either is unknown.
+        /// </summary>
+        private bool Find(int lobbyId, int playerId, out Lobby lobby, out Player player)
+        {
+            player = null;
+            return lobbies.TryGetValue(lobbyId, out lobby) && players.TryGetValue(playerId, out player);
+        }
+
         private void OnLobbyAction(LobbyAction action)
         {
             Lobby lobby;
             Player player;
-            if (!lobbies.TryGetValue(action.LobbyId, out lobby) || !players.TryGetValue(action.PlayerId, out player))
+            if (!Find(action.LobbyId, action.PlayerId, out lobby, out player))
                 return;
             switch (action.Action)
             {
@@ -451,7 +460,7 @@ namespace Tempest.Client
         {
             Lobby lobby;
             Player player;
-            if (!lobbies.TryGetValue(message.LobbyId, out lobby) || !players.TryGetValue(message.PlayerId, out player))
+            if (!Find(message.LobbyId, message.PlayerId, out lobby, out player))
                 return;
             if (message.Position >= 0)
                 lobby.PlayerSat(player, message.Position);
