@@ -15,8 +15,9 @@ namespace Tempest.Client
         private static string messagesDllPath = Path.Combine(appDataPath, "Tempest.Messages.dll"); 
         private static string versionFilePath = Path.Combine(appDataPath, "version.xml");
         private static string settingsFilePath = Path.Combine(appDataPath, "settings.xml");
-        private static string websiteAppPath = Settings.WebsiteAppPath;
-        private static string webVersionFilePath = websiteAppPath + "/version.xml";
+        // Read when used, as Settings reads its file from settingsFilePath above.
+        private static string websiteAppPath { get { return Settings.WebsiteAppPath; } }
+        private static string webVersionFilePath { get { return websiteAppPath + "/version.xml"; } }
 
         public static string VersionString { get { return Assembly.GetEntryAssembly().GetName().Version.ToString(); } }
         public static string AppDataPath { get { return appDataPath; } }

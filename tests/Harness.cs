@@ -42,52 +42,40 @@ namespace Tempest.Tests
             server = null;
         }
 
-        private static System.Net.HttpListener site;
-        private static string siteFolder;
+        private static readonly string siteRoot = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "tempest-site-" + Process.GetCurrentProcess().Id)).FullName;
+        private static Process site;
 
         private class SiteFolder : IDisposable
         {
             public void Dispose()
             {
-                siteFolder = null;
+                foreach (string file in Directory.GetFiles(siteRoot))
+                    File.Delete(file);
             }
         }
 
         /// <summary>
-        /// Serves a folder over HTTP on 127.0.0.1:8124, the update site that settings.xml names,
-        /// until the result is disposed; then every address answers 404. One listener serves the
-        /// whole run, so no test waits for a closed one to let go of the port.
+        /// Serves a folder's files over HTTP on 127.0.0.1:8124, the update site that settings.xml
+        /// names, until the result is disposed; then every address answers 404. Python's
+        /// http.server serves the whole run, as the README's start serves the site.
         /// </summary>
         public static IDisposable ServeSite(string folder)
         {
             if (site == null)
             {
-                site = new System.Net.HttpListener();
-                site.Prefixes.Add("http://127.0.0.1:8124/");
-                site.Start();
-                AsyncCallback serve = null;
-                serve = result =>
+                site = Process.Start(new ProcessStartInfo("python3", "-m http.server 8124 --bind 127.0.0.1 --directory " + siteRoot) { UseShellExecute = false, RedirectStandardError = true });
+                site.ErrorDataReceived += (sender, e) => { };
+                site.BeginErrorReadLine();
+                AppDomain.CurrentDomain.ProcessExit += (sender, e) => site.Kill();
+                Pump(() =>
                 {
-                    System.Net.HttpListenerContext context = site.EndGetContext(result);
-                    site.BeginGetContext(serve, null);
-                    string current = siteFolder;
-                    string file = current == null ? null : Path.Combine(current, context.Request.Url.AbsolutePath.TrimStart('/'));
-                    if (file != null && File.Exists(file))
-                    {
-                        byte[] data = File.ReadAllBytes(file);
-                        context.Response.ContentLength64 = data.Length;
-                        if (context.Request.HttpMethod != "HEAD")
-                            context.Response.OutputStream.Write(data, 0, data.Length);
-                    }
-                    else
-                    {
-                        context.Response.StatusCode = 404;
-                    }
-                    context.Response.Close();
-                };
-                site.BeginGetContext(serve, null);
+                    try { using (new System.Net.Sockets.TcpClient("127.0.0.1", 8124)) return true; }
+                    catch (Exception) { return false; }
+                });
             }
-            siteFolder = folder;
+            new SiteFolder().Dispose();
+            foreach (string file in Directory.GetFiles(folder))
+                File.Copy(file, Path.Combine(siteRoot, Path.GetFileName(file)));
             return new SiteFolder();
         }
 
