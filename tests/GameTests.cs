@@ -139,5 +139,32 @@ namespace Tempest.Tests
                 Assert.True(Harness.Pump(() => Harness.Board(bob) == null));
             }
         }
+
+        [Fact]
+        public void ServerRefusesMovesThatAreNotAllowed()
+        {
+            using (Client.Client alice = Harness.Login("alice"))
+            using (Client.Client bob = Harness.Login("bob"))
+            using (Client.Client carol = Harness.Login("carol"))
+            using (Client.Client dave = Harness.Login("dave"))
+            {
+                StartGame(GameType.Bughouse, false, alice, bob, carol, dave);
+                Board board = Harness.GameBoard(bob);
+                int lobbyId = board.LobbyId;
+                System.Action<int, int, int> request = (piece, x, y) =>
+                    Harness.Call(alice, "Send", new PieceMoveRequest { LobbyId = lobbyId, PieceId = piece, TargetX = x, TargetY = y });
+                int bobsPawn = At(bob, 0, 6).PieceId, alicesPawn = At(bob, 1, 1).PieceId;
+                request(bobsPawn, 0, 4);
+                request(alicesPawn, 9, 3);
+                request(alicesPawn, 1, 12);
+                request(alicesPawn, 1, 2);
+                request(alicesPawn, 1, 3);
+                Assert.True(Harness.Pump(() => At(bob, 1, 2) != null && At(bob, 1, 2).PieceId == alicesPawn, 5000));
+                Harness.Wait(500);
+                Assert.Equal(bobsPawn, At(bob, 0, 6).PieceId);
+                Assert.Null(At(bob, 1, 3));
+                Assert.Null(At(bob, 9, 3));
+            }
+        }
     }
 }

@@ -48,7 +48,9 @@ namespace Tempest.Tests
                 Harness.Button(form, "Connect").PerformClick();
                 Assert.True(Harness.Pump(() => Harness.Field(form, "client") is Client.Client client && client.Visible));
                 Assert.False(form.Visible);
-                ((Client.Client)Harness.Field(form, "client")).Dispose();
+                // Closing the main window closes the login form, which ends the program.
+                ((Client.Client)Harness.Field(form, "client")).Close();
+                Assert.True(Harness.Pump(() => form.IsDisposed));
             }
         }
 
