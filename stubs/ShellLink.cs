@@ -16,6 +16,10 @@ namespace Tempest.Client
 
         public void Save(string linkFile)
         {
+            // Mono names no start menu folder, so a bare file name goes where this platform keeps
+            // its menu entries.
+            if (Path.GetDirectoryName(linkFile) == "")
+                linkFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "applications", linkFile);
             string folder = Path.GetDirectoryName(Path.GetFullPath(linkFile));
             Directory.CreateDirectory(folder);
             File.WriteAllText(linkFile,
