@@ -662,8 +662,6 @@ namespace Tempest.Server
             GameStatus status = Status(table, true, result);
             table.Game = null;
             Send(table, status);
-            foreach (Connection member in table.Members)
-                member.DrawOffered = false;
             if (!table.Settings.IsRated || status.Status.Any(s => s.Status == PlayerResult.Aborted))
                 return;
             Ratings.PlayerRatingChangeState[] states = Enumerable.Range(0, game.Seats.Length).Select(s =>
