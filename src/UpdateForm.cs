@@ -335,6 +335,9 @@ namespace Tempest.Client {
         #region Cross-thread callbacks
 
         private void UpdateProgressBar(long bytesDownloaded, long downloadSize) {
+            if (!this.IsHandleCreated) {
+                return; // a late report for a form that is already closed is dropped
+            }
             this.Invoke((MethodInvoker)delegate {
                 int progress = downloadSize > 0 ? (int)Math.Max(0L, Math.Min((10000L * bytesDownloaded) / downloadSize, 10000L)) : 0;
                 this.progressBar.Value = progress;
@@ -349,10 +352,6 @@ namespace Tempest.Client {
         }
 
         private void AllDownloadsComplete() {
-            // A progress report that arrives after the last file must not reach a closed form.
-            if (this.downloader != null) {
-                this.downloader.DownloadProgressChanged -= new DownloadProgressChangedEventHandler(downloader_DownloadProgressChanged);
-            }
             try {
                 // write new version file
                 FileStream fs = File.Open(Program.VersionFilePath, FileMode.Create);
