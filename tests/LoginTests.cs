@@ -173,6 +173,20 @@ namespace Tempest.Tests
         }
 
         [Fact]
+        public void CreateAccountHandsTheAccountPageToTheBrowser()
+        {
+            // tests/run puts the stand-in browser first on PATH; it logs each address beside itself.
+            string log = Path.Combine(Environment.GetEnvironmentVariable("PATH").Split(':')[0], "opened.log");
+            File.Delete(log);
+            using (LoginForm form = Form("", ""))
+            {
+                Harness.Button(form, "Create Account").PerformClick();
+                Assert.True(Harness.Pump(() => File.Exists(log) && File.ReadAllText(log) == "http://www.chessclub.example/CreateAccount.aspx\n"));
+                Assert.True(form.Visible);
+            }
+        }
+
+        [Fact]
         public void PasswordProofDependsOnSaltAndRandomBytes()
         {
             byte[] hash = Util.GetHash(Util.GetBytes("alice"));
