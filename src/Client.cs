@@ -430,6 +430,7 @@ namespace Tempest.Client
                     {
                         PlayerJoinedMyLobby(player);
                     }
+                    playerList.ForceSort();
                     break;
                 case LobbyActionType.Leave:
                     lobby.RemovePlayer(player);
@@ -438,6 +439,7 @@ namespace Tempest.Client
                         playerList.CurrentLobby = null;
                         CloseBoard();
                     }
+                    playerList.ForceSort();
                     break;
                 case LobbyActionType.Ready:
                 case LobbyActionType.Unready:

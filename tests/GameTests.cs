@@ -123,6 +123,8 @@ namespace Tempest.Tests
         {
             using (Client.Client alice = Harness.Login("alice"))
             using (Client.Client bob = Harness.Login("bob"))
+            using (Client.Client carol = Harness.Login("carol"))
+            using (Client.Client dave = Harness.Login("dave"))
             {
                 StartGame(GameType.StandardFourWay, false, alice, bob);
                 Harness.Button(Harness.Board(bob), "Resign").PerformClick();
@@ -137,6 +139,17 @@ namespace Tempest.Tests
                 Harness.Button(Harness.Board(bob), "Leave Table").PerformClick();
                 Assert.True(Harness.Pump(() => "Aborted".Equals(Harness.Field(Harness.Board(alice), "winnerText"))));
                 Assert.True(Harness.Pump(() => Harness.Board(bob) == null));
+                Assert.Contains("Game over. alice: Aborted, bob: Aborted", Harness.Chat(alice));
+                // In a four-player game a seat that resigned is out, and the seats still in agree a draw.
+                Harness.Button(Harness.Board(alice), "Leave Table").PerformClick();
+                Assert.True(Harness.Pump(() => Harness.Board(alice) == null));
+                StartGame(GameType.FourPlayerStandard, false, alice, bob, carol, dave);
+                Harness.Button(Harness.Board(dave), "Resign").PerformClick();
+                BoardSetup.Piece davesPiece = BoardSetup.GetSetup(GameType.FourPlayerStandard).First(p => p.Player == 3);
+                Assert.True(Harness.Pump(() => At(alice, davesPiece.X, davesPiece.Y) == null));
+                foreach (Client.Client player in new[] { alice, bob, carol })
+                    Harness.Button(Harness.Board(player), "Offer Draw").PerformClick();
+                Assert.True(Harness.Pump(() => Harness.Chat(alice).Contains("alice: Draw, bob: Draw, carol: Draw, dave: Resign")));
             }
         }
 

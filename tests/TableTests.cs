@@ -44,6 +44,8 @@ namespace Tempest.Tests
                 Assert.True(Harness.Pump(() => row.SubItems[2].Text == "1/2"));
                 Harness.Button(Harness.Board(alice), "Leave Table").PerformClick();
                 Assert.True(Harness.Pump(() => Harness.Board(alice) == null && Harness.Player(bob, "bob").IsHost));
+                // The players at one's own table are listed first.
+                Assert.Equal(new[] { "bob", "alice" }, Harness.Players(bob).Items.Cast<Player>().Select(p => p.Name));
                 Harness.Button(Harness.Board(bob), "Leave Table").PerformClick();
                 Assert.True(Harness.Pump(() => Harness.Lobbies(alice).Items.Count == 0 && Harness.Lobbies(bob).Items.Count == 0));
             }

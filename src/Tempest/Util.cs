@@ -110,6 +110,8 @@ namespace Tempest {
                 return "Resign";
                 case PlayerResult.Abort:
                 return "Abort";
+                case PlayerResult.Aborted:
+                return "Aborted";
             }
             return "Unknown";
         }

@@ -394,8 +394,8 @@ namespace Tempest.Server
                     if (!playing)
                         return;
                     connection.DrawOffered = action.Action == LobbyActionType.OfferDraw;
-                    if (table.Members.Where(m => m.Position >= 0).All(m => m.DrawOffered))
-                        EndGame(table, seat => PlayerResult.Draw);
+                    if (table.Members.Where(m => m.Position >= 0 && game.Out[m.Position] == PlayerResult.Okay).All(m => m.DrawOffered))
+                        EndGame(table, seat => game.Out[seat] == PlayerResult.Okay ? PlayerResult.Draw : Lost(game, seat));
                     break;
                 case LobbyActionType.Invite:
                 case LobbyActionType.Kick:
@@ -637,9 +637,17 @@ namespace Tempest.Server
             game.Reserve.RemoveAll(p => p.Player == seat);
             HashSet<int> teamsDown = new HashSet<int>(Enumerable.Range(0, game.Out.Length).Where(s => game.Out[s] != PlayerResult.Okay).Select(game.Team));
             if (teamsDown.Count >= game.TeamCount - 1)
-                EndGame(table, s => teamsDown.Contains(game.Team(s)) ? (game.Out[s] == PlayerResult.Resign ? PlayerResult.Resign : PlayerResult.Loss) : PlayerResult.Win);
+                EndGame(table, s => teamsDown.Contains(game.Team(s)) ? Lost(game, s) : PlayerResult.Win);
             else
                 Send(table, Status(table, false, s => game.Out[s]));
+        }
+
+        /// <summary>
+        /// The final result of a seat whose side lost: Resign where it resigned, else Loss.
+        /// </summary>
+        private static PlayerResult Lost(Game game, int seat)
+        {
+            return game.Out[seat] == PlayerResult.Resign ? PlayerResult.Resign : PlayerResult.Loss;
         }
 
         private static GameStatus Status(Table table, bool gameOver, Func<int, PlayerResult> result)
