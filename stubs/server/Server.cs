@@ -370,7 +370,7 @@ namespace Tempest.Server
             if (table == null || connection.Table != table)
                 return;
             Game game = table.Game;
-            bool playing = game != null && connection.Position >= 0 && game.Out[connection.Position] == PlayerResult.Okay;
+            bool playing = game != null && game.InPlay(connection);
             switch (action.Action)
             {
                 case LobbyActionType.Leave:
@@ -394,7 +394,7 @@ namespace Tempest.Server
                     if (!playing)
                         return;
                     connection.DrawOffered = action.Action == LobbyActionType.OfferDraw;
-                    if (table.Members.Where(m => m.Position >= 0 && game.Out[m.Position] == PlayerResult.Okay).All(m => m.DrawOffered))
+                    if (table.Members.Where(game.InPlay).All(m => m.DrawOffered))
                         EndGame(table, seat => game.Out[seat] == PlayerResult.Okay ? PlayerResult.Draw : Lost(game, seat));
                     break;
                 case LobbyActionType.Invite:
@@ -529,7 +529,7 @@ namespace Tempest.Server
         {
             Table table = connection.Table;
             Game game = table == null ? null : table.Game;
-            if (game == null || connection.Position < 0 || game.Out[connection.Position] != PlayerResult.Okay)
+            if (game == null || !game.InPlay(connection))
                 return;
             long now = game.Now;
             GamePiece piece;
@@ -557,7 +557,7 @@ namespace Tempest.Server
         {
             Table table = connection.Table;
             Game game = table == null ? null : table.Game;
-            if (game == null || connection.Position < 0 || game.Out[connection.Position] != PlayerResult.Okay
+            if (game == null || !game.InPlay(connection)
                 || !game.OnBoard(connection.Position, request.TargetX, request.TargetY) || game.StandingAt(request.TargetX, request.TargetY) != null)
                 return;
             GamePiece piece = game.Reserve.FirstOrDefault(p => p.Player == connection.Position && p.Type == request.Type);
@@ -788,6 +788,14 @@ namespace Tempest.Server
         public bool HasReserves
         {
             get { return Type == GameType.Crazyhouse || Type == GameType.FourPlayerCrazyhouse || Type == GameType.Bughouse; }
+        }
+
+        /// <summary>
+        /// Whether the member holds a seat that is not out.
+        /// </summary>
+        public bool InPlay(Connection member)
+        {
+            return member.Position >= 0 && Out[member.Position] == PlayerResult.Okay;
         }
 
         public int TeamCount { get { return Seats.Length == 2 || Type == GameType.Bughouse || TeamConfiguration == 1 || TeamConfiguration == 2 ? 2 : 4; } }
