@@ -195,6 +195,7 @@ namespace Tempest.Tests
             Assert.NotEqual(proof, Util.BuildFinalPasswordHashString(new byte[] { 3 }, Util.BuildSaltedPasswordHash(new byte[] { 2 }, hash)));
             Assert.NotEqual(proof, Util.BuildFinalPasswordHashString(new byte[] { 1 }, Util.BuildSaltedPasswordHash(new byte[] { 4 }, hash)));
             Assert.Equal(new byte[] { 0x0A, 0xFF }, Util.FromHex(Util.ToHex(new byte[] { 0x0A, 0xFF })));
+            Assert.Equal(new byte[] { 0x0A }, Util.FromHex("0AF"));
         }
     }
 }

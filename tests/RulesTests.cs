@@ -15,6 +15,7 @@ namespace Tempest.Tests
             Assert.Equal(Ratings.WinLossDraw.Win, Ratings.GetWinLossDraw(PlayerResult.Win));
             Assert.Equal(Ratings.WinLossDraw.Loss, Ratings.GetWinLossDraw(PlayerResult.Loss));
             Assert.Equal(Ratings.WinLossDraw.Loss, Ratings.GetWinLossDraw(PlayerResult.Resign));
+            Assert.Equal(Ratings.WinLossDraw.Loss, Ratings.GetWinLossDraw(PlayerResult.Timeout));
             Assert.Equal(Ratings.WinLossDraw.Draw, Ratings.GetWinLossDraw(PlayerResult.Draw));
             double[] changes = Ratings.ComputeRatingChanges(new[]
             {

@@ -24,12 +24,12 @@ namespace Tempest
 			Abort
 		}
 		/// <summary>
-		/// Maps a player's reported status to a rating outcome; Win and Timeout map to Win, Draw
-		/// and Abort keep their meaning, anything else is Loss.
+		/// Maps a player's reported status to a rating outcome; Win, Draw and Abort keep their
+		/// meaning, anything else (Timeout among them) is Loss.
 		/// </summary>
 		public static WinLossDraw GetWinLossDraw(Messages.PlayerResult status)
 		{
-			if(status == Messages.PlayerResult.Win || status == Messages.PlayerResult.Timeout)
+			if(status == Messages.PlayerResult.Win)
 			{
 				return WinLossDraw.Win;
 			}

@@ -42,10 +42,11 @@ namespace Tempest {
         // FromHex
         public static byte[] FromHex(string hexString) {
             int length = hexString.Length;
-            // An odd-length string gets its last character dropped, because of integer division.
+            // An odd-length string gets its last character dropped: the array holds length / 2
+            // bytes and the loop stops before a lone last character.
             // Any pair that is not valid hex becomes 0 instead of throwing.
             byte[] result = new byte[length / 2];
-            for (int i = 0; i < length; i += 2) {
+            for (int i = 0; i + 1 < length; i += 2) {
                 try {
                     result[i / 2] = Convert.ToByte(hexString.Substring(i, 2), 16);
                 } catch {
@@ -108,6 +109,8 @@ namespace Tempest {
                 return "Win";
                 case PlayerResult.Resign:
                 return "Resign";
+                case PlayerResult.Timeout:
+                return "Timeout";
                 case PlayerResult.Abort:
                 return "Abort";
                 case PlayerResult.Aborted:
