@@ -537,7 +537,7 @@ namespace Tempest.Client
 		}
 		override protected void OnPaintBackground(PaintEventArgs e)
 		{
-			e.Graphics.FillRectangle(new SolidBrush(Color.Black), e.ClipRectangle);
+			e.Graphics.FillRectangle(Brushes.Black, e.ClipRectangle);
 		}
 
 		/// <summary>
@@ -570,8 +570,8 @@ namespace Tempest.Client
 				if (Settings.EnableSounds)
 					System.Media.SystemSounds.Exclamation.Play();
 			}
-			// Board updates and repaints are driven by the idle loop from here until game over
-			// removes the handler.
+			// Board updates and repaints are driven by the idle loop from here until game over or
+			// Dispose removes the handler.
 			Application.Idle += new EventHandler(Application_Idle);
 		}
 
@@ -690,6 +690,8 @@ namespace Tempest.Client
 				}
 				whiteSquare = !whiteSquare;
 			}
+			lightBrush.Dispose();
+			darkBrush.Dispose();
 		}
 
 		virtual protected void PaintStaticPieces(PaintEventArgs e)
@@ -816,6 +818,10 @@ namespace Tempest.Client
 				path.AddString(winnerText, font.FontFamily, (int)FontStyle.Bold, fsize, messageBox, messageBoxFormat);
 				e.Graphics.FillPath(fill, path);
 				e.Graphics.DrawPath(outline, path);
+				path.Dispose();
+				messageBoxFormat.Dispose();
+				outline.Dispose();
+				font.Dispose();
 			}
 		}
 
@@ -878,6 +884,8 @@ namespace Tempest.Client
 			{
 				components.Dispose();
 			}
+			if (disposing)
+				Application.Idle -= new EventHandler(Application_Idle);
 			base.Dispose(disposing);
 		}
 

@@ -194,7 +194,9 @@ namespace Tempest.Client
 				{
 					// A captured non-king piece changes hands to the capturer's partner and
 					// reverts to its original type, so a captured promoted queen goes into the
-					// pawn stack.
+					// pawn stack. Owner and type are saved first for CaptureRevoked.
+					piece.PreviousPlayer = piece.Player;
+					piece.PromotedType = piece.Type;
 					piece.Player = GetPartner(attacker.Player);
 					piece.Type = piece.OriginalType;
 					Interface.PieceStackButton button = GetButton(piece.OriginalType, GetPartner(attacker.Player));
@@ -240,13 +242,13 @@ namespace Tempest.Client
 
 				Piece attacker = board.GetPiece(piece.AttackerId);
 				// Undoes CapturePredicted using the owner and type saved when the capture was
-				// confirmed; the stack taken from is the same partner stack that received the
+				// predicted; the stack taken from is the same partner stack that received the
 				// piece.
 				piece.Player = piece.PreviousPlayer;
 				piece.Type = piece.PromotedType;
-				// Unlike CapturePredicted, the attacker is not null-checked here, so this assumes
-				// the attacker id still resolves to a piece.
-				Interface.PieceStackButton button = GetButton(piece.OriginalType, GetPartner(attacker.Player));
+				// As in CapturePredicted, an attacker that is no longer on the board leaves the
+				// stacks alone.
+				Interface.PieceStackButton button = attacker == null ? null : GetButton(piece.OriginalType, GetPartner(attacker.Player));
 
 				if (button != null)
 				{
@@ -297,8 +299,8 @@ namespace Tempest.Client
 
 					if (button != null)
 					{
-						Pen pen = new Pen(Color.Aqua, 3);
-						e.Graphics.DrawRectangle(pen, button.X, button.Y, button.Width, button.Height);
+						using (Pen pen = new Pen(Color.Aqua, 3))
+							e.Graphics.DrawRectangle(pen, button.X, button.Y, button.Width, button.Height);
 					}
 				}
 			}
@@ -403,7 +405,7 @@ namespace Tempest.Client
 
 			// Dock contents mirror the board orientation so each player's reserve sits beside that
 			// player's seat.
-			if (perspective == Player.Position0 || perspective == Player.Position2)
+			if (perspective <= Player.Position0 || perspective == Player.Position2)
 			{
 				FillDock(topLeftDock, buttons[1]);
 				FillDock(bottomLeftDock, buttons[0]);

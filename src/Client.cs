@@ -556,9 +556,6 @@ namespace Tempest.Client
         {
             if (boardControl == null)
                 return;
-            // A running game stops here, so the board's idle updates end with it.
-            if (board.IsActive)
-                boardControl.OnGameStatus(new GameStatus { GameOver = true, Status = new List<PlayerStatus>() });
             tablePanel.Controls.Remove(boardControl);
             boardControl.Dispose();
             boardControl = null;

@@ -130,6 +130,9 @@ namespace Tempest.Client
                 var attacker = this.board.GetPiece(piece.AttackerId);
                 if (attacker != null)
                 {
+                    // Owner and type are saved for board_CaptureRevoked before they change.
+                    piece.PreviousPlayer = piece.Player;
+                    piece.PromotedType = piece.Type;
                     piece.Player = attacker.Player;
                     // A captured promoted piece goes back to its starting type, so a captured
                     // promoted queen becomes a pawn in reserve.
@@ -145,8 +148,8 @@ namespace Tempest.Client
         }
 
         /// <summary>
-        /// Undoes a predicted capture by restoring owner and type from the values saved at confirm
-        /// time and taking the piece back out of the stack.
+        /// Undoes a predicted capture by restoring owner and type from the values saved when it was
+        /// predicted and taking the piece back out of the stack.
         /// </summary>
         private void board_CaptureRevoked(Piece piece)
         {
@@ -163,8 +166,8 @@ namespace Tempest.Client
                 piece.Type = piece.PromotedType;
 
                 // Removes from the attacker's stack, which mirrors the Add made in
-                // board_CapturePredicted.
-                var b = this.GetButton(piece.OriginalType, attacker.Player);
+                // board_CapturePredicted; an attacker no longer on the board leaves it alone.
+                var b = attacker == null ? null : this.GetButton(piece.OriginalType, attacker.Player);
                 if (b != null)
                 {
                     b.Remove();
@@ -299,8 +302,8 @@ namespace Tempest.Client
                     var b = this.GetButton(this.draggingPiece.Type, this.draggingPiece.Player);
                     if (b != null)
                     {
-                        var pen = new Pen(Color.Aqua, 3f);
-                        e.Graphics.DrawRectangle(pen, b.X, b.Y, b.Width, b.Height);
+                        using (var pen = new Pen(Color.Aqua, 3f))
+                            e.Graphics.DrawRectangle(pen, b.X, b.Y, b.Width, b.Height);
                     }
                 }
             }

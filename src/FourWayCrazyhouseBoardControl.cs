@@ -128,7 +128,10 @@ namespace Tempest.Client
 				if(attacker != null)
 				{
 					// A predicted capture hands the piece to the attacker and demotes it,
-					// crediting the attacker's stack at once.
+					// crediting the attacker's stack at once; owner and type are saved first for
+					// a revoke.
+					piece.PreviousPlayer = piece.Player;
+					piece.PromotedType = piece.Type;
 					piece.Player = attacker.Player;
 					piece.Type = piece.OriginalType;
 					PieceStackButton button = GetButton(piece.OriginalType, attacker.Player);
@@ -146,11 +149,11 @@ namespace Tempest.Client
 			{
 				if(piece.AttackerId == -1) return;
 				Piece attacker = board.GetPiece(piece.AttackerId);
-				// Undoes the prediction from the values saved at the last confirm, then debits the
-				// attacker's stack.
+				// Undoes the prediction from the values saved when it was made, then debits the
+				// attacker's stack, unless the attacker is no longer on the board.
 				piece.Player = piece.PreviousPlayer;
                 piece.Type = piece.PromotedType;
-				PieceStackButton button = GetButton(piece.OriginalType, attacker.Player);
+				PieceStackButton button = attacker == null ? null : GetButton(piece.OriginalType, attacker.Player);
 				if(button != null)
 				{
 					button.Remove();
@@ -197,8 +200,8 @@ namespace Tempest.Client
 					PieceStackButton button = GetButton(draggingPiece.Type, draggingPiece.Player);
 					if(button != null)
 					{
-						System.Drawing.Pen p = new System.Drawing.Pen(System.Drawing.Color.Aqua, 3.0f);
-						e.Graphics.DrawRectangle(p, button.X, button.Y, button.Width, button.Height);
+						using(System.Drawing.Pen p = new System.Drawing.Pen(System.Drawing.Color.Aqua, 3.0f))
+							e.Graphics.DrawRectangle(p, button.X, button.Y, button.Width, button.Height);
 					}
 				}
 			}

@@ -75,6 +75,50 @@ namespace Tempest.Tests
         }
 
         [Fact]
+        public void RevokedCapturesRestoreOwnerAndTypeInEveryReserveMode()
+        {
+            foreach (GameType type in new[] { GameType.Crazyhouse, GameType.FourPlayerCrazyhouse, GameType.Bughouse })
+            {
+                Lobby lobby = new Lobby(1, type) { MillisecondsForWait = 1000 };
+                Player me = new Player(1, "ann", false);
+                lobby.AddPlayer(me);
+                lobby.PlayerSat(me, 0);
+                Board board = type == GameType.Crazyhouse ? new Board(lobby, 8, 8, 2) : type == GameType.Bughouse ? new Board(lobby, 16, 8, 4) : new Board(lobby, 12, 12, 4);
+                BoardControl control = type == GameType.Crazyhouse ? new CrazyhouseBoardControl(board, me)
+                    : type == GameType.Bughouse ? (BoardControl)new BughouseBoardControl(board, me) : new FourWayCrazyhouseBoardControl(board, me);
+                Piece queen, attacker;
+                using (control)
+                {
+                    control.OnGameStarted(new GameStarted { StartTime = 0 });
+                    // A promoted queen is taken before its capture was predicted and comes back as a pawn.
+                    queen = board.Pieces.First(p => p.Player == 0 && p.Type == PieceType.Pawn);
+                    queen.Type = queen.PromotedType = PieceType.Queen;
+                    board.UpdatePiece(new PieceCaptured { PieceId = queen.PieceId, AttackerPieceId = board.Pieces.First(p => p.Player == 1).PieceId });
+                    board.UpdatePiece(new PiecePlaced { PieceId = queen.PieceId, Player = 1, Type = PieceType.Pawn, X = 5, Y = 4 });
+                    attacker = board.Pieces.First(p => p.Player == 0 && p.Type == PieceType.Rook);
+                    for (int revoke = 0; revoke < 2; revoke++)
+                    {
+                        board.UpdatePiece(new PieceInDanger { PieceId = queen.PieceId, AttackerPieceId = attacker.PieceId, CaptureTime = 1 });
+                        Harness.Wait(20);
+                        board.Update();
+                        Assert.False(queen.IsAlive);
+                        // The second prediction is revoked after its attacker has left the board.
+                        if (revoke == 1)
+                            board.UpdatePiece(new PieceStatus { PieceId = attacker.PieceId, X = attacker.X, Y = attacker.Y });
+                        board.UpdatePiece(new PieceInDanger { PieceId = queen.PieceId, AttackerPieceId = attacker.PieceId, CaptureTime = 100000 });
+                        Assert.True(queen.IsAlive);
+                        Assert.Equal(new object[] { 1, PieceType.Pawn }, new object[] { queen.Player, queen.Type });
+                    }
+                }
+                // A control closed while its game runs no longer updates the board when idle.
+                attacker = board.Pieces.First(p => p.Player == 1 && p.Type == PieceType.Rook);
+                board.UpdatePiece(new PieceInDanger { PieceId = attacker.PieceId, AttackerPieceId = queen.PieceId, CaptureTime = 1 });
+                System.Windows.Forms.Application.RaiseIdle(System.EventArgs.Empty);
+                Assert.True(attacker.IsAlive);
+            }
+        }
+
+        [Fact]
         public void BoardMovesCapturesPlacementsAndRemovedPlayers()
         {
             Board board = NewBoard(GameType.Standard);

@@ -62,8 +62,8 @@ namespace Tempest.Client.Interface
 			{
 				// Count font scales with button width, e.g. a 48-pixel button gives 10 pt; the Max
 				// keeps the size at least 1 for tiny widths.
-				Font font = new Font(Font.FontFamily, Math.Max((Width / 48.0f) * 10.0f, 1));
-				g.DrawString("" + numPieces, font, new SolidBrush(Color.DarkBlue), X, Y);
+				using (Font font = new Font(Font.FontFamily, Math.Max((Width / 48.0f) * 10.0f, 1)))
+					g.DrawString("" + numPieces, font, Brushes.DarkBlue, X, Y);
 			}
 		}
 	}
