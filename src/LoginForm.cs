@@ -293,7 +293,8 @@ namespace Tempest.Client
         /// containing the event data.</param>
         private void LoginForm_KeyDown(object sender, KeyEventArgs e)
         {
-            if (e.KeyCode == Keys.Return)
+            // Enter connects only as the Connect button would, so not while it is disabled.
+            if (e.KeyCode == Keys.Return && connectButton.Enabled)
             {
                 connectButton.Focus();
                 connectButton_Click(sender, e);

@@ -230,21 +230,24 @@ namespace Tempest.Client
 
 		protected override void OnShown(EventArgs e)
 		{
+			base.OnShown(e);
 			Native.RECT desktopWorkingArea;
 
 			IntPtr trayWnd = Native.FindWindow("Shell_TrayWnd", "");
-			// The popup is placed against the taskbar rectangle: right edges aligned and the
-			// bottom at the taskbar's top. If the taskbar is not found, the primary screen's
-			// working area is used instead.
-			if (trayWnd != IntPtr.Zero && Native.GetWindowRect(trayWnd, out desktopWorkingArea))
+			// The popup is placed against a taskbar at the bottom of the screen: right edges
+			// aligned and the bottom at the taskbar's top. If the taskbar is not found, or stands
+			// at the top or a side, the bottom right corner of the primary screen's working area
+			// is used instead.
+			if (trayWnd != IntPtr.Zero && Native.GetWindowRect(trayWnd, out desktopWorkingArea)
+				&& desktopWorkingArea.Top >= Screen.PrimaryScreen.WorkingArea.Bottom)
 			{
 				Location = new Point(desktopWorkingArea.Right - Width, 
 									 desktopWorkingArea.Top - Height);
 			}
 			else
 			{
-				Location = new Point(Screen.PrimaryScreen.WorkingArea.Width - Width,
-									 Screen.PrimaryScreen.WorkingArea.Height - Height);
+				Location = new Point(Screen.PrimaryScreen.WorkingArea.Right - Width,
+									 Screen.PrimaryScreen.WorkingArea.Bottom - Height);
 			}
 		}
 
@@ -420,7 +423,7 @@ namespace Tempest.Client
 			//Add the text
 			if (notificationBox.Text.Length != 0)
 			{
-				notificationBox.Text += "\n";
+				notificationBox.AppendText("\n");
 			}
 			notificationBox.AppendText("[" + DateTime.Now.ToShortTimeString().ToLower() + "]");
 			// The message text starts here, after the timestamp, and that start position is used

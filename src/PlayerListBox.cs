@@ -315,7 +315,8 @@ namespace Tempest.Client
 			// The whole clip area is filled with the back colour first, so space below the last
 			// row is blank rather than left over from before.
 			var coveredRegion = new Region( e.ClipRectangle );
-			e.Graphics.FillRegion( new SolidBrush( BackColor ), coveredRegion );
+			using( Brush backBrush = new SolidBrush( BackColor ) )
+				e.Graphics.FillRegion( backBrush, coveredRegion );
 
 			if( Items.Count > 0 )
 			{
@@ -338,6 +339,7 @@ namespace Tempest.Client
 					coveredRegion.Complement( itemRect );
 				}
 			}
+			coveredRegion.Dispose( );
 
 			base.OnPaint( e );
 		}
@@ -368,19 +370,21 @@ namespace Tempest.Client
 			
 			// Draw the text.
 			FontStyle style = GetPlayerStyle( player );
-			var font = new Font( itemFont, style );
-			e.Graphics.DrawString( player.Name,
-				font, GetPlayerBrush( player ),
-				new Point( e.Bounds.X + 20, e.Bounds.Y + 2 )
-			);
+			using( var font = new Font( itemFont, style ) )
+			using( Brush nameBrush = GetPlayerBrush( player ) )
+				e.Graphics.DrawString( player.Name,
+					font, nameBrush,
+					new Point( e.Bounds.X + 20, e.Bounds.Y + 2 )
+				);
 
 			// Draw the little ratings square.
 			int ratingSquareOffset = ( e.Bounds.Height - 10 ) / 2 - 1;
-			e.Graphics.FillRectangle( GetPlayerRatingBrush( player ),
-				e.Bounds.X + 4, e.Bounds.Y + ratingSquareOffset,
-				11, 11
-			);
-			e.Graphics.DrawRectangle( new Pen( Color.Black ),
+			using( Brush ratingBrush = GetPlayerRatingBrush( player ) )
+				e.Graphics.FillRectangle( ratingBrush,
+					e.Bounds.X + 4, e.Bounds.Y + ratingSquareOffset,
+					11, 11
+				);
+			e.Graphics.DrawRectangle( Pens.Black,
 				e.Bounds.X + 4, e.Bounds.Y + ratingSquareOffset,
 				11, 11
 			);

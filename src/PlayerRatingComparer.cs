@@ -36,9 +36,9 @@ namespace Tempest.Client
 				{
 					return 1;
 				}
-				// Equal ratings return 1 rather than 0, so two distinct players never compare as
-				// equal.
-				return recordA.Rating > recordB.Rating ? -1 : 1;
+				// Equal ratings fall back to name order, so two distinct players never compare as
+				// equal and the order is the same whichever is passed first.
+				return recordA.Rating > recordB.Rating ? -1 : recordA.Rating < recordB.Rating ? 1 : string.Compare(a.Name, b.Name);
 			};
 
 			return sorter();

@@ -23,42 +23,49 @@ namespace Tempest.Client
 			y = 5;
 			// Each swatch samples a rating in the middle of its band, so the colour matches what
 			// GetPlayerRatingBrush picks for that range.
-			e.Graphics.FillRectangle(PlayerListBox.GetPlayerRatingBrush(2100), x, y, 11, 11);
-			e.Graphics.DrawRectangle(new Pen(Color.Black), x, y, 11, 11);
+			using (Brush band = PlayerListBox.GetPlayerRatingBrush(2100))
+				e.Graphics.FillRectangle(band, x, y, 11, 11);
+			e.Graphics.DrawRectangle(Pens.Black, x, y, 11, 11);
 			// Text is lifted 3 pixels so it lines up with the 11-pixel swatch; rows are 15 pixels
 			// apart.
 			e.Graphics.DrawString("≥2000", Font, brush, x + 15, y - 3);
 			
 			y = 20;
-			e.Graphics.FillRectangle(PlayerListBox.GetPlayerRatingBrush(1900), x, y, 11, 11);
-			e.Graphics.DrawRectangle(new Pen(Color.Black), x, y, 11, 11);
+			using (Brush band = PlayerListBox.GetPlayerRatingBrush(1900))
+				e.Graphics.FillRectangle(band, x, y, 11, 11);
+			e.Graphics.DrawRectangle(Pens.Black, x, y, 11, 11);
 			e.Graphics.DrawString("1800-1999", Font, brush, x + 15, y - 3);
 
 			y = 35;
-			e.Graphics.FillRectangle(PlayerListBox.GetPlayerRatingBrush(1700), x, y, 11, 11);
-			e.Graphics.DrawRectangle(new Pen(Color.Black), x, y, 11, 11);
+			using (Brush band = PlayerListBox.GetPlayerRatingBrush(1700))
+				e.Graphics.FillRectangle(band, x, y, 11, 11);
+			e.Graphics.DrawRectangle(Pens.Black, x, y, 11, 11);
 			e.Graphics.DrawString("1600-1799", Font, brush, x + 15, y - 3);
 			
 			y = 50;
-			e.Graphics.FillRectangle(PlayerListBox.GetPlayerRatingBrush(1500), x, y, 11, 11);
-			e.Graphics.DrawRectangle(new Pen(Color.Black), x, y, 11, 11);
+			using (Brush band = PlayerListBox.GetPlayerRatingBrush(1500))
+				e.Graphics.FillRectangle(band, x, y, 11, 11);
+			e.Graphics.DrawRectangle(Pens.Black, x, y, 11, 11);
 			e.Graphics.DrawString("1400-1599", Font, brush, x + 15, y - 3);
 
 			y = 65;
-			e.Graphics.FillRectangle(PlayerListBox.GetPlayerRatingBrush(1300), x, y, 11, 11);
-			e.Graphics.DrawRectangle(new Pen(Color.Black), x, y, 11, 11);
+			using (Brush band = PlayerListBox.GetPlayerRatingBrush(1300))
+				e.Graphics.FillRectangle(band, x, y, 11, 11);
+			e.Graphics.DrawRectangle(Pens.Black, x, y, 11, 11);
 			e.Graphics.DrawString("1200-1399", Font, brush, x + 15, y - 3);
 
 			y = 80;
-			e.Graphics.FillRectangle(PlayerListBox.GetPlayerRatingBrush(1100), x, y, 11, 11);
-			e.Graphics.DrawRectangle(new Pen(Color.Black), x, y, 11, 11);
+			using (Brush band = PlayerListBox.GetPlayerRatingBrush(1100))
+				e.Graphics.FillRectangle(band, x, y, 11, 11);
+			e.Graphics.DrawRectangle(Pens.Black, x, y, 11, 11);
 			e.Graphics.DrawString("<1200", Font, brush, x + 15, y - 3);
 			
 			y = 95;
 			// Provisional is a fixed colour rather than a rating band.
-			e.Graphics.FillRectangle(new SolidBrush(Color.LightGreen), x, y, 11, 11);
-			e.Graphics.DrawRectangle(new Pen(Color.Black), x, y, 11, 11);
+			e.Graphics.FillRectangle(Brushes.LightGreen, x, y, 11, 11);
+			e.Graphics.DrawRectangle(Pens.Black, x, y, 11, 11);
 			e.Graphics.DrawString("provisional", Font, brush, x + 15, y - 3);
+			brush.Dispose();
 		}
 	}
 }

@@ -354,13 +354,14 @@ namespace Tempest.Client {
         private void AllDownloadsComplete() {
             try {
                 // write new version file
-                FileStream fs = File.Open(Program.VersionFilePath, FileMode.Create);
-                XmlTextWriter writer = new XmlTextWriter(fs, null);
-                writer.Formatting = Formatting.Indented;
-                this.serverVersionFile.WriteContentTo(writer);
-                writer.Close();
-                fs.Close();
-                fs.Dispose();
+                using (FileStream fs = File.Open(Program.VersionFilePath, FileMode.Create)) {
+                    XmlTextWriter writer = new XmlTextWriter(fs, null);
+                    writer.Formatting = Formatting.Indented;
+                    this.serverVersionFile.WriteContentTo(writer);
+                    writer.Close();
+                    fs.Close();
+                    fs.Dispose();
+                }
             } catch (Exception) {
                 // no big deal, it's just a config file
                 this.Invoke((MethodInvoker)delegate {

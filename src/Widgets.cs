@@ -81,7 +81,8 @@ namespace Tempest.Client
 			/// <param name="g">The graphics object to paint on.</param>
 			protected virtual void PaintBackground(System.Drawing.Graphics g)
 			{
-				g.FillRectangle(new System.Drawing.SolidBrush(BackColor), X, Y, Width, Height);
+				using (var brush = new System.Drawing.SolidBrush(BackColor))
+					g.FillRectangle(brush, X, Y, Width, Height);
 			}
 
 			#region Methods

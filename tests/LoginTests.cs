@@ -46,6 +46,10 @@ namespace Tempest.Tests
             using (LoginForm form = Form("alice", "alice"))
             {
                 Harness.Button(form, "Connect").PerformClick();
+                // Enter while the connection is under way starts no second one.
+                object connecting = Harness.Field(form, "client");
+                Harness.Call(form, "LoginForm_KeyDown", form, new KeyEventArgs(Keys.Return));
+                Assert.Same(connecting, Harness.Field(form, "client"));
                 Assert.True(Harness.Pump(() => Harness.Field(form, "client") is Client.Client client && client.Visible));
                 Assert.False(form.Visible);
                 // Closing the main window closes the login form, which ends the program.
