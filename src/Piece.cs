@@ -80,7 +80,7 @@ namespace Tempest.Client
         public PieceType OriginalType { get; set; }
 
         /// <summary>
-        /// Type saved at confirm time and restored on revoke.
+        /// Type saved when a capture is predicted or confirmed, and restored on revoke.
         /// </summary>
         public PieceType PromotedType { get; set; }
     }
