@@ -705,9 +705,10 @@ namespace Tempest.Client
 					Point pos = GetSquareScreenPosition(TransformSquare(piece.X, piece.Y, perspective));
 					// Height shrinks as the delay elapses (plus one to ensure nonzero-ness)
 					int height = (int)(squareSize * (1 - (float)(time - piece.MoveDelayStart) / (float)piece.MoveDelayDuration)) + 1;
-					e.Graphics.FillRectangle(
-						new SolidBrush(Color.FromArgb(192, Color.Yellow)),
-						(int)(pos.X), (int)(pos.Y) + (squareSize - height), squareSize, height);
+					using (Brush delayBrush = new SolidBrush(Color.FromArgb(192, Color.Yellow)))
+						e.Graphics.FillRectangle(
+							delayBrush,
+							(int)(pos.X), (int)(pos.Y) + (squareSize - height), squareSize, height);
 				}
 			}
 			using (GdiContext g = new GdiContext(e.Graphics))
@@ -764,6 +765,7 @@ namespace Tempest.Client
 					draggingPieceLocation.X - squareSize / 2, draggingPieceLocation.Y - squareSize / 2,
 					squareSize, squareSize);
 				e.Graphics.DrawImage(pieceImage, destination, 0, 0, pieceImage.Width, pieceImage.Height, GraphicsUnit.Pixel, alphaMod);
+				alphaMod.Dispose();
 			}
 		}
 
@@ -782,6 +784,7 @@ namespace Tempest.Client
 						Point screenPos = GetSquareScreenPosition(square);
 						e.Graphics.DrawRectangle(pen, (int)screenPos.X, (int)screenPos.Y, squareSize, squareSize);
 					}
+				pen.Dispose();
 			}
 		}
 
@@ -792,6 +795,7 @@ namespace Tempest.Client
 				Pen pen = new Pen(Color.Aqua, 3.0f);
 				Point pos = GetSquareScreenPosition(TransformSquare(draggingPiece.X, draggingPiece.Y, perspective));
 				e.Graphics.DrawRectangle(pen, (int)pos.X, (int)pos.Y, squareSize, squareSize);
+				pen.Dispose();
 			}
 		}
 
