@@ -441,6 +441,9 @@ namespace Tempest.Client
             // revoke it through CaptureRevoked or confirm it through CaptureConfirmed.
             piece.IsAlive = false;
             piece.CaptureTime = 0;
+            // Owner and type are saved before the handlers change them, for a revoke to restore.
+            piece.PreviousPlayer = piece.Player;
+            piece.PromotedType = piece.Type;
 
             if (CapturePredicted != null)
             { CapturePredicted(piece); }

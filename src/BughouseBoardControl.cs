@@ -194,9 +194,7 @@ namespace Tempest.Client
 				{
 					// A captured non-king piece changes hands to the capturer's partner and
 					// reverts to its original type, so a captured promoted queen goes into the
-					// pawn stack. Owner and type are saved first for CaptureRevoked.
-					piece.PreviousPlayer = piece.Player;
-					piece.PromotedType = piece.Type;
+					// pawn stack.
 					piece.Player = GetPartner(attacker.Player);
 					piece.Type = piece.OriginalType;
 					Interface.PieceStackButton button = GetButton(piece.OriginalType, GetPartner(attacker.Player));

@@ -130,9 +130,6 @@ namespace Tempest.Client
                 var attacker = this.board.GetPiece(piece.AttackerId);
                 if (attacker != null)
                 {
-                    // Owner and type are saved for board_CaptureRevoked before they change.
-                    piece.PreviousPlayer = piece.Player;
-                    piece.PromotedType = piece.Type;
                     piece.Player = attacker.Player;
                     // A captured promoted piece goes back to its starting type, so a captured
                     // promoted queen becomes a pawn in reserve.

@@ -128,10 +128,7 @@ namespace Tempest.Client
 				if(attacker != null)
 				{
 					// A predicted capture hands the piece to the attacker and demotes it,
-					// crediting the attacker's stack at once; owner and type are saved first for
-					// a revoke.
-					piece.PreviousPlayer = piece.Player;
-					piece.PromotedType = piece.Type;
+					// crediting the attacker's stack at once.
 					piece.Player = attacker.Player;
 					piece.Type = piece.OriginalType;
 					PieceStackButton button = GetButton(piece.OriginalType, attacker.Player);
