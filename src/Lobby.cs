@@ -1,6 +1,5 @@
-using DC = System.Collections.Generic;
+using System.Collections.Generic;
 using Tempest.Messages;
-using System.Runtime.CompilerServices;
 namespace Tempest.Client
 {
 	/// <summary>
@@ -16,7 +15,7 @@ namespace Tempest.Client
 		/// <summary>
 		/// Seated players and observers are split from one dictionary by IsSeated.
 		/// </summary>
-		public DC.IEnumerable<Player> Players
+		public IEnumerable<Player> Players
 		{
 			get
 			{
@@ -26,7 +25,7 @@ namespace Tempest.Client
 				}
 			}
 		}
-		public DC.IEnumerable<Player> Observers
+		public IEnumerable<Player> Observers
 		{
 			get
 			{
@@ -75,11 +74,11 @@ namespace Tempest.Client
 		public event LobbyUpdatedDelegate LobbyUpdated;
 		public event LobbyUpdatedDelegate LobbyAbandoned;
 
-		private DC.Dictionary<int, Player> playersById = new DC.Dictionary<int, Player>();
+		private Dictionary<int, Player> playersById = new Dictionary<int, Player>();
 		/// <summary>
 		/// Kept alongside the dictionary to preserve join order, which picks the next host.
 		/// </summary>
-		private DC.List<Player> players = new DC.List<Player>();
+		private List<Player> players = new List<Player>();
 		public Lobby(int lobbyId, GameType type)
 		{
 			this.lobbyId = lobbyId;
@@ -103,8 +102,7 @@ namespace Tempest.Client
 		}
 		public void RemovePlayer(Player player)
 		{
-			bool removed = false;
-			removed = playersById.Remove(player.PlayerId);
+			bool removed = playersById.Remove(player.PlayerId);
 			players.Remove(player);
 			if(removed)
 			{

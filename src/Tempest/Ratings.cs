@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using DC = System.Collections.Generic;
+using System.Collections.Generic;
 namespace Tempest
 {
 	public abstract class Ratings
@@ -43,14 +43,14 @@ namespace Tempest
 			}
 			return WinLossDraw.Loss;
 		}
-		public static double[] ComputeRatingChanges(Ratings.PlayerRatingChangeState[] players)
+		public static double[] ComputeRatingChanges(PlayerRatingChangeState[] players)
 		{
-			DC.List<Team> teams = GetTeams(players);
+			List<Team> teams = GetTeams(players);
 			// With fewer than two rated teams everyone gets zero.
 			if(teams.Count < 2) return new double[players.Length];
 			return ComputeRatingChanges(players, teams);
 		}
-		public static double[] ComputeRatingChanges(Ratings.PlayerRatingChangeState[] players, DC.List<Team> teams)
+		public static double[] ComputeRatingChanges(PlayerRatingChangeState[] players, List<Team> teams)
 		{
 			foreach(Team team in teams)
 			{
@@ -66,10 +66,9 @@ namespace Tempest
 				foreach(PlayerRatingChangeState player in team.Players)
 				{
 					if(player.Result == WinLossDraw.Abort) continue;
-					double changeMod = 1.0;
 					// Players with under 20 games get a larger change, e.g. 0 games gives factor
 					// 5, 15 games 2, 20 or more 1.
-					changeMod = ((20.0 - Math.Min(20, player.TotalGames)) / 5.0) + 1.0;
+					double changeMod = ((20.0 - Math.Min(20, player.TotalGames)) / 5.0) + 1.0;
 					// Aborted players and players on removed teams keep whatever RatingChange they
 					// held before.
 					player.RatingChange = teamBaseRatingChange * changeMod;
@@ -88,16 +87,15 @@ namespace Tempest
 		{
 			// K is 32 up to 1200 and falls toward 12 as rating rises, e.g. 1600 gives about 24.1.
 			double x = Math.Max(rating - 1200.0, 0.0) / 400.0;
-			double kFactor = 12.0 + 20.0 * Math.Exp(-0.5 * Math.Pow(x, 2.0));
-			return kFactor;
+			return 12.0 + 20.0 * Math.Exp(-0.5 * Math.Pow(x, 2.0));
 		}
-		private static double GetExpectedRatio(double rating, DC.IEnumerable<double> opponentRatings)
+		private static double GetExpectedRatio(double rating, IEnumerable<double> opponentRatings)
 		{
 			double sum = 1.0;
 			int countOpponents = 0;
 			foreach(double opp in opponentRatings)
 			{
-				double diff = rating - (double)opp;
+				double diff = rating - opp;
 				double diffClamped = Math.Min(Math.Max(diff, -400.0), 400.0);
 				// Each opponent contributes a factor between 0.05 (400 or more below) and 0.95
 				// (400 or more above); equal ratings give 0.5.
@@ -106,12 +104,12 @@ namespace Tempest
 			}
 			// Scaling by 2^n/(n+1) makes equal ratings against n opponents give 1/(n+1), a fair
 			// share.
-			double scale = (1.0 / (countOpponents + 1.0)) / Math.Pow(0.5, (double)countOpponents);
+			double scale = (1.0 / (countOpponents + 1.0)) / Math.Pow(0.5, countOpponents);
 			return sum * scale;
 		}
-		public static DC.List<Team> GetTeams(PlayerRatingChangeState[] players)
+		public static List<Team> GetTeams(PlayerRatingChangeState[] players)
 		{
-			DC.List<Team> teams = new DC.List<Team>();
+			List<Team> teams = new List<Team>();
 			foreach(PlayerRatingChangeState p in players)
 			{
 				Team team = null;
@@ -129,7 +127,7 @@ namespace Tempest
 			
 			// A team with any aborting player is dropped from rating entirely; a team with two can
 			// be added twice, which Remove tolerates.
-			DC.List<Team> aborted = new DC.List<Team>();
+			List<Team> aborted = new List<Team>();
 			foreach(Team t in teams)
 			{
 				foreach(PlayerRatingChangeState p in t.Players)
@@ -151,7 +149,7 @@ namespace Tempest
 		public class Team
 		{
 			public int TeamId {get;set;}
-			public DC.List<PlayerRatingChangeState> Players { get { return players; } }
+			public List<PlayerRatingChangeState> Players { get { return players; } }
 			
 			
 			/// <summary>
@@ -193,7 +191,7 @@ namespace Tempest
 					{
 						rating += p.Rating;
 					}
-					return rating / (double)Players.Count;
+					return rating / Players.Count;
 				}
 			}
 			public int MinimumGames
@@ -211,17 +209,15 @@ namespace Tempest
 			}
 			public double ModFactor
 			{
-				get { return ((20.0 - (double)Math.Min(20, MinimumGames)) / 5.0) + 1.0; }
+				get { return ((20.0 - Math.Min(20, MinimumGames)) / 5.0) + 1.0; }
 			}
 			
-			public double GetRatingChange(DC.IEnumerable<Team> teams)
+			public double GetRatingChange(IEnumerable<Team> teams)
 			{
-				DC.IEnumerable<double> oppRatings = GetOpponentRatings(teams);
-				WinLossDraw res = Result;
-				return GetRatingChange(AverageRating, oppRatings, res);
+				return GetRatingChange(AverageRating, GetOpponentRatings(teams), Result);
 			}
 			
-			private double GetRatingChange(double rating, DC.IEnumerable<double> opponentRatings, WinLossDraw result)
+			private double GetRatingChange(double rating, IEnumerable<double> opponentRatings, WinLossDraw result)
 			{
 				double kFactor = GetKFactor(rating);
 				double expectedRatio = GetExpectedRatio(rating, opponentRatings);
@@ -230,10 +226,9 @@ namespace Tempest
 				if(result == WinLossDraw.Win) x = 1.0 - expectedRatio;
 				else if(result == WinLossDraw.Loss) x = -expectedRatio;
 				else x = ((1.0 - expectedRatio) + (-expectedRatio)) / 2.0;
-				double change = x * kFactor;
-				return change;
+				return x * kFactor;
 			}
-			public double GetAverageOpponentMod(DC.IEnumerable<Team> teams)
+			public double GetAverageOpponentMod(IEnumerable<Team> teams)
 			{
 				double mod = 0.0;
 				int count = 0;
@@ -246,7 +241,7 @@ namespace Tempest
 				// Needs at least one other team, otherwise it divides by zero.
 				return mod / count;
 			}
-			private double GetHighestOpponentRating(DC.IEnumerable<Team> teams)
+			private double GetHighestOpponentRating(IEnumerable<Team> teams)
 			{
 				double rating = 0.0;
 				foreach(Team team in teams)
@@ -256,7 +251,7 @@ namespace Tempest
 				}
 				return rating;
 			}
-			private double GetAverageOpponentRating(DC.IEnumerable<Team> teams)
+			private double GetAverageOpponentRating(IEnumerable<Team> teams)
 			{
 				double rating = 0.0;
 				int count = 0;
@@ -266,9 +261,9 @@ namespace Tempest
 					rating += team.AverageRating;
 					count++;
 				}
-				return rating / (double)count;
+				return rating / count;
 			}
-			private DC.IEnumerable<double> GetOpponentRatings(DC.IEnumerable<Team> teams)
+			private IEnumerable<double> GetOpponentRatings(IEnumerable<Team> teams)
 			{
 				foreach(Team team in teams)
 				{
@@ -276,7 +271,7 @@ namespace Tempest
 					yield return team.AverageRating;
 				}
 			}
-			private DC.List<PlayerRatingChangeState> players = new DC.List<PlayerRatingChangeState>();
+			private List<PlayerRatingChangeState> players = new List<PlayerRatingChangeState>();
 		}
 	}
 }
