@@ -8,23 +8,14 @@ namespace Tempest.Client
 {
 	public abstract class BoardControl : UserControl
 	{
-		// event: PieceMoveRequested
 		public event PieceMoveRequestDelegate PieceMoveRequested;
-		// event: PiecePlaceRequested
 		public event PiecePlaceRequestDelegate PiecePlaceRequested;
-		// event: ReadyStateChanged
 		public event ReadyStateChangedDelegate ReadyStateChanged;
-		// event: SitRequest
 		public event SitRequestDelegate SitRequest;
-		// event: StandRequest
 		public event StandRequestDelegate StandRequest;
-		// event: LeaveRequest
 		public event LeaveRequestDelegate LeaveRequest;
-		// event: ResignRequest
 		public event ResignRequestDelegate ResignRequest;
-		// event: DrawRequest
 		public event DrawRequestDelegate DrawRequest;
-		// event: SettingsPressed
 		public event SettingsPressedDelegate SettingsPressed;
 
 		protected Board board;

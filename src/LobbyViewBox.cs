@@ -29,7 +29,6 @@ namespace Tempest.Client {
             SetStyle();
         }
         #endregion
-        // UpdateLobby
         public void UpdateLobby(Lobby lobby) {
             StringBuilder playerSB = new StringBuilder();
             StringBuilder observerSB = new StringBuilder();
@@ -82,7 +81,6 @@ namespace Tempest.Client {
             }
         }
 
-        // RemoveLobby
         public void RemoveLobby(Lobby lobby) {
             // A lobby with no row is ignored.
             ListViewItem[] itemFinder = Items.Find(lobby.LobbyId.ToString(), false);
@@ -93,7 +91,6 @@ namespace Tempest.Client {
             }
         }
 
-        // GetSelectedLobby
         public Lobby GetSelectedLobby() {
             if (SelectedItems.Count > 0) {
                 // Tag always holds the Lobby the row was last filled from. Returns null when
@@ -103,7 +100,6 @@ namespace Tempest.Client {
             return null;
         }
 
-        // SetStyle
         protected void SetStyle() {
             // Double buffering together with the suppressed message in OnNotifyMessage reduces
             // flicker when rows are refreshed.
@@ -115,7 +111,6 @@ namespace Tempest.Client {
             Activation = ItemActivation.Standard;
         }
 
-        // InitializeHeaders
         #region Headers
         protected void InitializeHeaders() {
             gameTypeHeader = new ColumnHeader() { Text = "Type" };

@@ -57,7 +57,6 @@ namespace Tempest.Client {
             Text = "Game Settings";
         }
         #endregion
-        // MoveSpeed
         public int MoveSpeed {
             get {
                 int i;
@@ -70,7 +69,6 @@ namespace Tempest.Client {
             }
         }
 
-        // MoveDelay
         public int MoveDelay {
             get {
                 int i;
@@ -81,31 +79,24 @@ namespace Tempest.Client {
             }
         }
 
-        // Rated
         public bool Rated { get { return ratedBox.Checked; } }
 
-        // Private
         public bool Private { get { return privateBox.Checked; } }
 
-        // GameType
         public GameType GameType { get { return (GameType)modeBox.SelectedIndex; } }
 
-        // TeamConfiguration
         public int TeamConfiguration { get { return teamsBox.SelectedIndex; } }
 
-        // cancelButton_Click
         private void cancelButton_Click(object sender, EventArgs e) {
             DialogResult = DialogResult.Cancel;
             Close();
         }
 
-        // createButton_Click
         private void createButton_Click(object sender, EventArgs e) {
             DialogResult = DialogResult.OK;
             Close();
         }
 
-        // speedSlider_Scroll
         private void speedSlider_Scroll(object sender, EventArgs e) {
             // Moving a slider away from the standard times unchecks Rated, so rated games keep the
             // standard timing.
@@ -113,13 +104,11 @@ namespace Tempest.Client {
             ratedBox.Checked = false;
         }
 
-        // delaySlider_Scroll
         private void delaySlider_Scroll(object sender, EventArgs e) {
             delayText.Text = (delaySlider.Value * 1000).ToString();
             ratedBox.Checked = false;
         }
 
-        // ratedBox_CheckedChanged
         private void ratedBox_CheckedChanged(object sender, EventArgs e) {
             // Checking Rated snaps both sliders back to the standard times for the chosen mode.
             if (ratedBox.Checked) {
@@ -345,7 +334,6 @@ namespace Tempest.Client {
         }
 
         #endregion
-        // modeBox_SelectedIndexChanged
         private void modeBox_SelectedIndexChanged(object sender, EventArgs e) {
             int localMillisecondsPerSquare;
             int localMillisecondsForWait;

@@ -15,21 +15,18 @@ namespace Tempest {
         /// </summary>
         public const int NETWORK_VERSION = 5;
 
-        // SwapObjects
         public static void Swap<T>(ref T a, ref T b) {
             T parameter = a;
             a = b;
             b = parameter;
         }
 
-        // CastEnumerableType
         public static IEnumerable<T> CastEnumerableType<T, U>(IEnumerable<U> list) where U : T {
             foreach (U element in list) {
                 yield return (T)element;
             }
         }
 
-        // ToHex
         public static string ToHex(byte[] array) {
             StringBuilder sb = new StringBuilder();
             foreach (byte b in array) {
@@ -39,7 +36,6 @@ namespace Tempest {
             return sb.ToString();
         }
 
-        // FromHex
         public static byte[] FromHex(string hexString) {
             int length = hexString.Length;
             // An odd-length string gets its last character dropped: the array holds length / 2
@@ -56,25 +52,21 @@ namespace Tempest {
             return result;
         }
 
-        // GetBytes (UTF-8)
         public static byte[] GetBytes(string str) {
             UTF8Encoding encoding = new UTF8Encoding();
             return encoding.GetBytes(str);
         }
 
-        // GetBytesAscii
         public static byte[] GetBytesAscii(string str) {
             ASCIIEncoding encoding = new ASCIIEncoding();
             return encoding.GetBytes(str);
         }
 
-        // GetHash
         public static byte[] GetHash(byte[] data) {
             SHA256Managed sha = new SHA256Managed();
             return sha.ComputeHash(data);
         }
 
-        // BuildSaltedPasswordHash
         public static byte[] BuildSaltedPasswordHash(byte[] salt, byte[] hashedPassword) {
             // The salt goes first, then the password hash: SHA-256(salt || hashedPassword).
             // Swapping the order changes the result.
@@ -84,7 +76,6 @@ namespace Tempest {
             return GetHash(finalHashInput);
         }
 
-        // BuildFinalPasswordHashString
         public static string BuildFinalPasswordHashString(byte[] randomBytes, byte[] saltedPasswordHash) {
             // SHA-256(randomBytes || saltedPasswordHash), returned as uppercase hex, so each login
             // proof depends on fresh random bytes.
@@ -94,7 +85,6 @@ namespace Tempest {
             return ToHex(GetHash(finalHashInput));
         }
 
-        // GetResultString
         public static string GetResultString(PlayerResult result) {
             switch (result) {
                 case PlayerResult.Abandon:
@@ -119,7 +109,6 @@ namespace Tempest {
             return "Unknown";
         }
 
-        // GetStandardTimeSettings
         public static void GetStandardTimeSettings(GameType gameType, out int millisecondsPerSquare, out int millisecondsForWait) {
             switch (gameType) {
                 case GameType.Standard:
@@ -152,7 +141,6 @@ namespace Tempest {
             }
         }
 
-        // GetGameTypeName
         public static string GetGameTypeName(GameType gameType) {
             switch (gameType) {
                 case GameType.Standard:
