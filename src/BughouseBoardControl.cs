@@ -266,15 +266,15 @@ namespace Tempest.Client
             // Graphics, so labels land on top of the bitmaps.
             using (var context = new GdiContext(e.Graphics))
             {
-                foreach (Interface.PieceStackButton buttons in buttonPaintQueue)
+                foreach (Interface.PieceStackButton button in buttonPaintQueue)
                 {
-					buttons.PaintBitmap(context);
+					button.PaintBitmap(context);
                 }
             }
 
-			foreach (Interface.PieceStackButton buttons in buttonPaintQueue)
+			foreach (Interface.PieceStackButton button in buttonPaintQueue)
 			{
-				buttons.PaintText(e.Graphics);
+				button.PaintText(e.Graphics);
 			}
 
 			// The queue is cleared before the base paint so each request is drawn once.

@@ -54,10 +54,10 @@ namespace Tempest.Client
 				buttons[j][2] =  new PieceStackButton(new GdiBitmap(PieceGraphics.GetPieceGraphic(PieceType.Bishop, j)), PieceType.Bishop);
 				buttons[j][3] =  new PieceStackButton(new GdiBitmap(PieceGraphics.GetPieceGraphic(PieceType.Rook, j)), PieceType.Rook);
 				buttons[j][4] =  new PieceStackButton(new GdiBitmap(PieceGraphics.GetPieceGraphic(PieceType.Queen, j)), PieceType.Queen);
-				foreach(PieceStackButton Button in buttons[j])
+				foreach(PieceStackButton button in buttons[j])
 				{
-					Button.BackColor = Color.Wheat;
-					Button.PaintRequested += enqueue;
+					button.BackColor = Color.Wheat;
+					button.PaintRequested += enqueue;
 				}
 			}
 		}
@@ -69,13 +69,13 @@ namespace Tempest.Client
 		}
 		void board_PlaceablePieceReceived (int player, PieceType type, int count)
 		{
-			PieceStackButton ColouredButton = GetButton(type, player);
-			if(ColouredButton != null)
+			PieceStackButton button = GetButton(type, player);
+			if(button != null)
 			{
 				// A count of zero adds nothing; a negative count would not stop at zero.
 				while(count-- != 0)
 				{
-					ColouredButton.Add();
+					button.Add();
 				}
 			}
 		}
@@ -101,10 +101,10 @@ namespace Tempest.Client
 		{
 			// Stocks are keyed by OriginalType, so a promoted piece goes back into its
 			// pre-promotion stack.
-			PieceStackButton Button = GetButton(piece.OriginalType, piece.Player);
-			if(Button != null)
+			PieceStackButton button = GetButton(piece.OriginalType, piece.Player);
+			if(button != null)
 			{
-				Button.Remove();
+				button.Remove();
 			}
 		}
 

@@ -34,10 +34,10 @@ namespace Tempest.Client {
             StringBuilder observerSB = new StringBuilder();
             // Counts players so the capacity column shows "joined/max", e.g. 3 players at a table
             // of 4 gives "3/4".
-            int i = 0;
+            int playerCount = 0;
             foreach (Player player in lobby.Players) {
                 playerSB.Append(playerSB.Length == 0 ? player.Name : ", " + player.Name);
-                i++;
+                playerCount++;
             }
 
             foreach (Player player in lobby.Observers) {
@@ -59,7 +59,7 @@ namespace Tempest.Client {
                     }
                     // The order must match the column headers after Type: Rated, Capacity,
                     // Players, Observers. A non-rated table leaves the Rated cell empty.
-                    string[] strArray = new string[] { lobby.Rated ? "Rated" : "", i.ToString() + "/" + lobby.MaxPlayers.ToString(), playerSB.ToString(), observerSB.ToString() };
+                    string[] subItems = new string[] { lobby.Rated ? "Rated" : "", playerCount.ToString() + "/" + lobby.MaxPlayers.ToString(), playerSB.ToString(), observerSB.ToString() };
                     // Clearing also drops the first subitem, which holds Text, so Text is set
                     // again before the other cells are added back.
                     listViewItem.SubItems.Clear();
@@ -76,7 +76,7 @@ namespace Tempest.Client {
                     // not match it.
                     listViewItem.Name = lobby.LobbyId.ToString();
                     listViewItem.Text = Util.GetGameTypeName(lobby.GameType);
-                    listViewItem.SubItems.AddRange(strArray);
+                    listViewItem.SubItems.AddRange(subItems);
                 }
             }
         }

@@ -112,11 +112,11 @@ namespace Tempest.Client {
         private void ratedBox_CheckedChanged(object sender, EventArgs e) {
             // Checking Rated snaps both sliders back to the standard times for the chosen mode.
             if (ratedBox.Checked) {
-                int localMillisecondsPerSquare;
-                int localMillisecondsForWait;
-                Util.GetStandardTimeSettings((GameType)modeBox.SelectedIndex, out localMillisecondsPerSquare, out localMillisecondsForWait);
-                speedSlider.Value = localMillisecondsPerSquare / 100;
-                delaySlider.Value = localMillisecondsForWait / 1000;
+                int millisecondsPerSquare;
+                int millisecondsForWait;
+                Util.GetStandardTimeSettings((GameType)modeBox.SelectedIndex, out millisecondsPerSquare, out millisecondsForWait);
+                speedSlider.Value = millisecondsPerSquare / 100;
+                delaySlider.Value = millisecondsForWait / 1000;
                 speedText.Text = (speedSlider.Value * 100).ToString();
                 delayText.Text = (delaySlider.Value * 1000).ToString();
             }
@@ -335,13 +335,13 @@ namespace Tempest.Client {
 
         #endregion
         private void modeBox_SelectedIndexChanged(object sender, EventArgs e) {
-            int localMillisecondsPerSquare;
-            int localMillisecondsForWait;
+            int millisecondsPerSquare;
+            int millisecondsForWait;
             // Standard times divided into slider steps: for example Bughouse gives 500/100 = 5 and
             // 5000/1000 = 5.
-            Util.GetStandardTimeSettings((GameType)modeBox.SelectedIndex, out localMillisecondsPerSquare, out localMillisecondsForWait);
-            speedSlider.Value = localMillisecondsPerSquare / 100;
-            delaySlider.Value = localMillisecondsForWait / 1000;
+            Util.GetStandardTimeSettings((GameType)modeBox.SelectedIndex, out millisecondsPerSquare, out millisecondsForWait);
+            speedSlider.Value = millisecondsPerSquare / 100;
+            delaySlider.Value = millisecondsForWait / 1000;
 
             speedText.Text = (speedSlider.Value * 100).ToString();
             delayText.Text = (delaySlider.Value * 1000).ToString();

@@ -273,11 +273,11 @@ namespace Tempest.Client
 			// ListBox's own ordering but stay in the comparer's order.
 			Sorted = false;
 
-			var temp = new List<Player>( Items.Count );
+			var players = new List<Player>( Items.Count );
 
 			foreach( Player player in Items )
 			{
-				temp.Add( player );
+				players.Add( player );
 			}
 
 			// Both comparers are built with the current lobby, and the rating comparer also takes
@@ -293,16 +293,16 @@ namespace Tempest.Client
 				comparer = new PlayerRatingComparer( CurrentLobby, GameTypeDisplay );
 			}
 
-			temp.Sort( comparer );
+			players.Sort( comparer );
 
 			// Update the items in the ListBox.
 			Items.Clear( );
 
 			// Inserting at index 0 while walking backwards leaves the list in the same order as
-			// temp.
-			for( int index = temp.Count - 1; index >= 0; index-- )
+			// players.
+			for( int index = players.Count - 1; index >= 0; index-- )
 			{
-				Items.Insert( 0, temp[index] );
+				Items.Insert( 0, players[index] );
 			}
 		}
 

@@ -16,9 +16,9 @@ namespace Tempest {
         public const int NETWORK_VERSION = 5;
 
         public static void Swap<T>(ref T a, ref T b) {
-            T parameter = a;
+            T temp = a;
             a = b;
-            b = parameter;
+            b = temp;
         }
 
         public static IEnumerable<T> CastEnumerableType<T, U>(IEnumerable<U> list) where U : T {
