@@ -334,8 +334,7 @@ namespace Tempest.Client
 
                 // The piece's cell is cleared only if it still holds this piece, so another piece
                 // that has arrived there is left in place.
-                Piece pieceHere = GetPiece(piece.X, piece.Y);
-                if (piece == pieceHere)
+                if (piece == GetPiece(piece.X, piece.Y))
                 {
                     pieceGrid[piece.X, piece.Y] = null;
                 }

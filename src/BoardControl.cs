@@ -674,7 +674,7 @@ namespace Tempest.Client
 					Point square = TransformSquare(column, row, perspective);
 					Point pos = GetSquareScreenPosition(square);
 					if (IsSquareVisible(column, row))
-						e.Graphics.FillRectangle((whiteSquare) ? lightBrush : darkBrush, (int)pos.X, (int)pos.Y, squareSize, squareSize);
+						e.Graphics.FillRectangle((whiteSquare) ? lightBrush : darkBrush, pos.X, pos.Y, squareSize, squareSize);
 					// Color alternates per square and flips again at each row end, so widths of
 					// either parity give a checkerboard.
 					whiteSquare = !whiteSquare;
@@ -695,11 +695,11 @@ namespace Tempest.Client
 				{
 					Point pos = GetSquareScreenPosition(TransformSquare(piece.X, piece.Y, perspective));
 					// Height shrinks as the delay elapses (plus one to ensure nonzero-ness)
-					int height = (int)(squareSize * (1 - (float)(time - piece.MoveDelayStart) / (float)piece.MoveDelayDuration)) + 1;
+					int height = (int)(squareSize * (1 - (float)(time - piece.MoveDelayStart) / piece.MoveDelayDuration)) + 1;
 					using (Brush delayBrush = new SolidBrush(Color.FromArgb(192, Color.Yellow)))
 						e.Graphics.FillRectangle(
 							delayBrush,
-							(int)(pos.X), (int)(pos.Y) + (squareSize - height), squareSize, height);
+							pos.X, pos.Y + (squareSize - height), squareSize, height);
 				}
 			}
 			using (GdiContext g = new GdiContext(e.Graphics))
@@ -710,7 +710,7 @@ namespace Tempest.Client
 						long time = board.GetServerTime(piece);
 						Point pos = GetSquareScreenPosition(TransformSquare(piece.X, piece.Y, perspective));
 						GdiBitmap pieceImage = PieceGraphics.GetPieceGraphicGdi(piece.Type, piece.Player);
-						if (pieceImage != null) g.Draw(pieceImage, (int)pos.X, (int)pos.Y, squareSize, squareSize);
+						if (pieceImage != null) g.Draw(pieceImage, pos.X, pos.Y, squareSize, squareSize);
 					}
 				}
 		}
@@ -726,7 +726,7 @@ namespace Tempest.Client
 						GdiBitmap pieceImage = PieceGraphics.GetPieceGraphicGdi(piece.Type, piece.Player);
 						// Progress is clamped at 1 so a piece whose move time has passed is drawn
 						// on its target square rather than beyond it.
-						float progress = (float)(time - piece.MoveStartingTime) / (float)piece.MoveDuration;
+						float progress = (float)(time - piece.MoveStartingTime) / piece.MoveDuration;
 						if (progress > 1.0f) progress = 1.0f;
 						Point start = GetSquareScreenPosition(TransformSquare(piece.X, piece.Y, perspective));
 						Point destination = GetSquareScreenPosition(TransformSquare(piece.TargetX, piece.TargetY, perspective));
@@ -773,7 +773,7 @@ namespace Tempest.Client
 					if (CanMoveToSquare(square.X, square.Y))
 					{
 						Point screenPos = GetSquareScreenPosition(square);
-						e.Graphics.DrawRectangle(pen, (int)screenPos.X, (int)screenPos.Y, squareSize, squareSize);
+						e.Graphics.DrawRectangle(pen, screenPos.X, screenPos.Y, squareSize, squareSize);
 					}
 				pen.Dispose();
 			}
@@ -785,7 +785,7 @@ namespace Tempest.Client
 			{
 				Pen pen = new Pen(Color.Aqua, 3.0f);
 				Point pos = GetSquareScreenPosition(TransformSquare(draggingPiece.X, draggingPiece.Y, perspective));
-				e.Graphics.DrawRectangle(pen, (int)pos.X, (int)pos.Y, squareSize, squareSize);
+				e.Graphics.DrawRectangle(pen, pos.X, pos.Y, squareSize, squareSize);
 				pen.Dispose();
 			}
 		}

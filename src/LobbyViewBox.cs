@@ -44,50 +44,43 @@ namespace Tempest.Client {
                 observerSB.Append(observerSB.Length == 0 ? player.Name : ", " + player.Name);
             }
 
-            ListView.ListViewItemCollection items = this.Items;
-            {
-                {
-                    // Rows are matched by Name, which is set to the lobby id below; an existing
-                    // row is reused and refilled, otherwise a new one is appended.
-                    ListViewItem[] itemFinder = items.Find(lobby.LobbyId.ToString(), false);
-                    ListViewItem listViewItem;
-                    if (itemFinder.Length > 0) {
-                        listViewItem = itemFinder[0];
-                    } else {
-                        listViewItem = new ListViewItem();
-                        Items.Add(listViewItem);
-                    }
-                    // The order must match the column headers after Type: Rated, Capacity,
-                    // Players, Observers. A non-rated table leaves the Rated cell empty.
-                    string[] subItems = new string[] { lobby.Rated ? "Rated" : "", playerCount.ToString() + "/" + lobby.MaxPlayers.ToString(), playerSB.ToString(), observerSB.ToString() };
-                    // Clearing also drops the first subitem, which holds Text, so Text is set
-                    // again before the other cells are added back.
-                    listViewItem.SubItems.Clear();
-                    listViewItem.Tag = lobby;
-                    // Gray marks a private table. The invited check comes second so that OrangeRed
-                    // wins when both apply.
-                    if (lobby.IsPrivate) {
-                        listViewItem.ForeColor = System.Drawing.Color.Gray;
-                    }
-                    if (lobby.IsPrivate && lobby.IsInvited) {
-                        listViewItem.ForeColor = System.Drawing.Color.OrangeRed;
-                    }
-                    // The key must be set on a new row, or later Find calls for this lobby will
-                    // not match it.
-                    listViewItem.Name = lobby.LobbyId.ToString();
-                    listViewItem.Text = Util.GetGameTypeName(lobby.GameType);
-                    listViewItem.SubItems.AddRange(subItems);
-                }
+            // Rows are matched by Name, which is set to the lobby id below; an existing
+            // row is reused and refilled, otherwise a new one is appended.
+            ListViewItem[] itemFinder = Items.Find(lobby.LobbyId.ToString(), false);
+            ListViewItem listViewItem;
+            if (itemFinder.Length > 0) {
+                listViewItem = itemFinder[0];
+            } else {
+                listViewItem = new ListViewItem();
+                Items.Add(listViewItem);
             }
+            // The order must match the column headers after Type: Rated, Capacity,
+            // Players, Observers. A non-rated table leaves the Rated cell empty.
+            string[] subItems = new string[] { lobby.Rated ? "Rated" : "", playerCount.ToString() + "/" + lobby.MaxPlayers.ToString(), playerSB.ToString(), observerSB.ToString() };
+            // Clearing also drops the first subitem, which holds Text, so Text is set
+            // again before the other cells are added back.
+            listViewItem.SubItems.Clear();
+            listViewItem.Tag = lobby;
+            // Gray marks a private table. The invited check comes second so that OrangeRed
+            // wins when both apply.
+            if (lobby.IsPrivate) {
+                listViewItem.ForeColor = System.Drawing.Color.Gray;
+            }
+            if (lobby.IsPrivate && lobby.IsInvited) {
+                listViewItem.ForeColor = System.Drawing.Color.OrangeRed;
+            }
+            // The key must be set on a new row, or later Find calls for this lobby will
+            // not match it.
+            listViewItem.Name = lobby.LobbyId.ToString();
+            listViewItem.Text = Util.GetGameTypeName(lobby.GameType);
+            listViewItem.SubItems.AddRange(subItems);
         }
 
         public void RemoveLobby(Lobby lobby) {
             // A lobby with no row is ignored.
             ListViewItem[] itemFinder = Items.Find(lobby.LobbyId.ToString(), false);
-            ListViewItem listViewItem;
             if (itemFinder.Length > 0) {
-                listViewItem = itemFinder[0];
-                Items.Remove(listViewItem);
+                Items.Remove(itemFinder[0]);
             }
         }
 

@@ -341,9 +341,6 @@ namespace Tempest.Client
 
 				bool doneFading = false;
 
-				MethodInvoker increaseFader = null;
-				MethodInvoker decreaseFader = null;
-
 				// The time in seconds that has elapsed since this function was last called.
 				double elapsedTime = (double)(fadeStopwatch.ElapsedTicks - lastFadeTick) / Stopwatch.Frequency;
 
@@ -357,32 +354,24 @@ namespace Tempest.Client
 				if (fadingIn)
 				{
 					// Setup the invoker delegate.
-					if (increaseFader == null)
+					invoker = new MethodInvoker(() =>
 					{
-						increaseFader = new MethodInvoker(() => 
-						{
-							Opacity += opacityAdd;
+						Opacity += opacityAdd;
 
-							if (Opacity >= 1)
-								doneFading = true;
-						});
-					}
-					invoker = increaseFader;
+						if (Opacity >= 1)
+							doneFading = true;
+					});
 				}
 				else
 				{
 					// Setup the invoker delegate.
-					if (decreaseFader == null)
+					invoker = new MethodInvoker(() =>
 					{
-						decreaseFader = new MethodInvoker(() =>
-						{
-							Opacity -= opacityAdd;
+						Opacity -= opacityAdd;
 
-							if (Opacity <= 0)
-								doneFading = true;
-						});
-					}
-					invoker = decreaseFader;
+						if (Opacity <= 0)
+							doneFading = true;
+					});
 				}
 
 				// Increase the opacity or decrease the opacity (depending on state).

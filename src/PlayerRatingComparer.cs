@@ -24,26 +24,19 @@ namespace Tempest.Client
 			{
 				return 0;
 			}
-			Sorter sorter = () =>
+			Record recordA = a.GetRecord(gameType);
+			Record recordB = b.GetRecord(gameType);
+			if (recordA.TotalGames >= 20 && recordB.TotalGames < 20)
 			{
-				Record recordA = a.GetRecord(gameType);
-				Record recordB = b.GetRecord(gameType);
-				if (recordA.TotalGames >= 20 && recordB.TotalGames < 20)
-				{
-					return -1;
-				}
-				if (recordB.TotalGames >= 20 && recordA.TotalGames < 20)
-				{
-					return 1;
-				}
-				// Equal ratings fall back to name order, so two distinct players never compare as
-				// equal and the order is the same whichever is passed first.
-				return recordA.Rating > recordB.Rating ? -1 : recordA.Rating < recordB.Rating ? 1 : string.Compare(a.Name, b.Name);
-			};
-
-			return sorter();
+				return -1;
+			}
+			if (recordB.TotalGames >= 20 && recordA.TotalGames < 20)
+			{
+				return 1;
+			}
+			// Equal ratings fall back to name order, so two distinct players never compare as
+			// equal and the order is the same whichever is passed first.
+			return recordA.Rating > recordB.Rating ? -1 : recordA.Rating < recordB.Rating ? 1 : string.Compare(a.Name, b.Name);
 		}
-
-		delegate int Sorter();
 	}
 }

@@ -96,7 +96,7 @@ namespace Tempest.Client
             WriteNewFileVersionList();
 
             CreateShortcut(tempestExePath, Path.Combine(desktopPath, "Tempest.lnk"));
-            CreateShortcut(tempestExePath, Path.Combine(startMenuPath, "Tempest.lnk")); ;
+            CreateShortcut(tempestExePath, Path.Combine(startMenuPath, "Tempest.lnk"));
 
             UpdateForm updateForm = new UpdateForm();
             updateForm.Load += new EventHandler(updateForm_Load);

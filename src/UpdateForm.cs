@@ -117,8 +117,7 @@ namespace Tempest.Client {
                 throw new Exception("The master version list appears corrupted. Please report this error to the Tempest administrators. Thank you!");
             }
             Dictionary<string, string> localFiles = this.BuildLocalVersionList(localVersionFile);
-            List<string> outOfDateFiles = this.GetOutOfDateFiles(serverFilesNode, localFiles);
-            return outOfDateFiles;
+            return this.GetOutOfDateFiles(serverFilesNode, localFiles);
         }
 
         private void RenameFiles(List<string> files) {
