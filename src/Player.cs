@@ -115,7 +115,7 @@ namespace Tempest.Client
 				return rec;
 			}
 			// A player with no record for this type gets zero games and a rating of 1500.
-			return new Record { GameType = type, Rating = 1500d };
+			return new Record { GameType = type, Rating = Ratings.DefaultRating };
 		}
 	}
 }
