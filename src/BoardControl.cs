@@ -162,15 +162,15 @@ namespace Tempest.Client
 		{
 			// Perspective 0 (and any negative value) flips rows so row 0 of the board is drawn at
 			// the bottom; e.g. on an 8-high board, board row 0 maps to screen row 7.
-			if (perspective <= 0)
+			if (perspective <= Player.Position0)
 			{
 				row = board.Height - row - 1;
 			}
-			else if (perspective == 1)
+			else if (perspective == Player.Position1)
 			{
 				column = board.Width - column - 1;
 			}
-			else if (perspective == 2)
+			else if (perspective == Player.Position2)
 			{
 				// Perspective 2 swaps axes and mirrors both; e.g. on an 8x8 board, column 1, row 2
 				// maps to column 5, row 6.
@@ -179,7 +179,7 @@ namespace Tempest.Client
 				row = newRow;
 				column = newColumn;
 			}
-			else if (perspective == 3)
+			else if (perspective == Player.Position3)
 			{
 				// Perspective 3 only swaps axes, so column 1, row 2 maps to column 2, row 1.
 				int oldColumn = column;
@@ -842,19 +842,19 @@ namespace Tempest.Client
 			{
 				// Promotion is judged in board coordinates, so it does not depend on the viewer's
 				// perspective.
-				if ((piece.Player == 0) && piece.Y == board.Height - 1)
+				if ((piece.Player == Player.Position0) && piece.Y == board.Height - 1)
 				{
 					piece.Type = Messages.PieceType.Queen;
 				}
-				else if ((piece.Player == 1) && piece.Y == 0)
+				else if ((piece.Player == Player.Position1) && piece.Y == 0)
 				{
 					piece.Type = Messages.PieceType.Queen;
 				}
-				else if ((piece.Player == 2) && piece.X == board.Width - 1)
+				else if ((piece.Player == Player.Position2) && piece.X == board.Width - 1)
 				{
 					piece.Type = Messages.PieceType.Queen;
 				}
-				else if ((piece.Player == 3) && piece.X == 0)
+				else if ((piece.Player == Player.Position3) && piece.X == 0)
 				{
 					piece.Type = Messages.PieceType.Queen;
 				}

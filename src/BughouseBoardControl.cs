@@ -53,7 +53,7 @@ namespace Tempest.Client
 		{
 			// Seats 0 and 2 form team 0 and seats 1 and 3 form team 1, matching the partner pairs
 			// in GetPartner.
-			if (position == 0 || position == 2)
+			if (position == Player.Position0 || position == Player.Position2)
 			{
 				return 0;
 			}

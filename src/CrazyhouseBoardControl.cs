@@ -242,15 +242,15 @@ namespace Tempest.Client
             switch (type)
             {
                 case PieceType.Pawn:
-                    return player == 0 ? this.whiteButtons[0] : this.blackButtons[0];
+                    return player == Player.Position0 ? this.whiteButtons[0] : this.blackButtons[0];
                 case PieceType.Knight:
-                    return player == 0 ? this.whiteButtons[1] : this.blackButtons[1];
+                    return player == Player.Position0 ? this.whiteButtons[1] : this.blackButtons[1];
                 case PieceType.Bishop:
-                    return player == 0 ? this.whiteButtons[2] : this.blackButtons[2];
+                    return player == Player.Position0 ? this.whiteButtons[2] : this.blackButtons[2];
                 case PieceType.Rook:
-                    return player == 0 ? this.whiteButtons[3] : this.blackButtons[3];
+                    return player == Player.Position0 ? this.whiteButtons[3] : this.blackButtons[3];
                 case PieceType.Queen:
-                    return player == 0 ? this.whiteButtons[4] : this.blackButtons[4];
+                    return player == Player.Position0 ? this.whiteButtons[4] : this.blackButtons[4];
             }
             return null;
         }
@@ -349,7 +349,7 @@ namespace Tempest.Client
                 this.topDock.Clear();
 
                 // The viewer's own reserve always sits in the bottom dock.
-                if (this.perspective == 0)
+                if (this.perspective == Player.Position0)
                 {
                     this.FillDock(this.bottomDock, this.whiteButtons);
                     this.FillDock(this.topDock, this.blackButtons);

@@ -38,15 +38,15 @@ namespace Tempest.Client
 			if (teamConfiguration == 1)
 			{
 				// 0 2 v. 1 3
-				if (position == 0 || position == 2) return 0;
-				if (position == 1 || position == 3) return 1;
+				if (position == Player.Position0 || position == Player.Position2) return 0;
+				if (position == Player.Position1 || position == Player.Position3) return 1;
 				return 2;	// Independant
 			}
 			else if (teamConfiguration == 2)
 			{
 				// 0 3 v. 1 2
-				if (position == 0 || position == 3) return 0;
-				if (position == 1 || position == 2) return 1;
+				if (position == Player.Position0 || position == Player.Position3) return 0;
+				if (position == Player.Position1 || position == Player.Position2) return 1;
 				return 2;	// Independant
 			}
 			return position;	// No team
@@ -117,28 +117,28 @@ namespace Tempest.Client
 			Point TL = new Point();
 			// The source squares differ by perspective so that, after TransformSquare, each point
 			// lands at the same screen corner; negative perspectives use the 0 layout.
-			if (perspective <= 0)
+			if (perspective <= Player.Position0)
 			{
 				TR = GetSquareScreenPosition(TransformSquare(10, 1, perspective));
 				BL = GetSquareScreenPosition(TransformSquare(0, 11, perspective));
 				TL = GetSquareScreenPosition(TransformSquare(0, 1, perspective));
 				BR = GetSquareScreenPosition(TransformSquare(10, 11, perspective));
 			}
-			else if (perspective == 1)
+			else if (perspective == Player.Position1)
 			{
 				TR = GetSquareScreenPosition(TransformSquare(11, 0, perspective));
 				BL = GetSquareScreenPosition(TransformSquare(1, 10, perspective));
 				TL = GetSquareScreenPosition(TransformSquare(1, 0, perspective));
 				BR = GetSquareScreenPosition(TransformSquare(11, 10, perspective));
 			}
-			else if (perspective == 2)
+			else if (perspective == Player.Position2)
 			{
 				TR = GetSquareScreenPosition(TransformSquare(11, 1, perspective));
 				BL = GetSquareScreenPosition(TransformSquare(1, 11, perspective));
 				TL = GetSquareScreenPosition(TransformSquare(1, 1, perspective));
 				BR = GetSquareScreenPosition(TransformSquare(11, 11, perspective));
 			}
-			else if (perspective == 3)
+			else if (perspective == Player.Position3)
 			{
 				TR = GetSquareScreenPosition(TransformSquare(10, 0, perspective));
 				BL = GetSquareScreenPosition(TransformSquare(0, 10, perspective));
@@ -152,11 +152,11 @@ namespace Tempest.Client
 			{
 				BL = new Point(TL.X, TL.Y + squareSize);
 				TR = new Point(BR.X, BR.Y + squareSize);
-				if (perspective == 0)
+				if (perspective == Player.Position0)
 				{
 					Util.Swap(ref BL, ref TL);
 				}
-				else if (perspective == 1)
+				else if (perspective == Player.Position1)
 				{
 					Util.Swap(ref TR, ref BR);
 				}
@@ -169,11 +169,11 @@ namespace Tempest.Client
 				BR = BL;
 				TR = new Point(TL.X, TL.Y + squareSize);
 				BL = new Point(BR.X, BR.Y + squareSize);
-				if (perspective == 0)
+				if (perspective == Player.Position0)
 				{
 					Util.Swap(ref TR, ref TL);
 				}
-				else if (perspective == 1)
+				else if (perspective == Player.Position1)
 				{
 					Util.Swap(ref BL, ref BR);
 				}

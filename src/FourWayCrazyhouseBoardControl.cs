@@ -236,23 +236,23 @@ namespace Tempest.Client
 				topDock.Clear();
 				leftDock.Clear();
 				rightDock.Clear();
-				if(perspective == 0)
+				if(perspective == Player.Position0)
 				{
 					FillDock(bottomDock, buttons[0]);
 					FillDock(topDock, buttons[1]);
 					FillDock(leftDock, buttons[2]);
 					FillDock(rightDock, buttons[3]);
-				}else if(perspective == 1){
+				}else if(perspective == Player.Position1){
 					FillDock(bottomDock, buttons[1]);
 					FillDock(leftDock, buttons[3]);
 					FillDock(topDock, buttons[0]);
 					FillDock(rightDock, buttons[2]);
-				}else if(perspective == 2){
+				}else if(perspective == Player.Position2){
 					FillDock(bottomDock, buttons[2]);
 					FillDock(leftDock, buttons[1]);
 					FillDock(topDock, buttons[3]);
 					FillDock(rightDock, buttons[0]);
-				}else if(perspective == 3){
+				}else if(perspective == Player.Position3){
 					FillDock(bottomDock, buttons[3]);
 					FillDock(leftDock, buttons[0]);
 					FillDock(topDock, buttons[2]);

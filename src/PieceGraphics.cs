@@ -11,7 +11,7 @@ namespace Tempest.Client
 		/// </summary>
 		public static Bitmap GetPieceGraphic(PieceType type, int player)
 		{
-			if (player == 0)
+			if (player == Player.Position0)
 			{
 				switch (type)
 				{
@@ -33,7 +33,7 @@ namespace Tempest.Client
 					return new Bitmap(64, 64);
 				}
 			}
-			else if (player == 1)
+			else if (player == Player.Position1)
 			{
 				switch (type)
 				{
@@ -53,7 +53,7 @@ namespace Tempest.Client
 					return new Bitmap(64, 64);
 				}
 			}
-			else if (player == 2)
+			else if (player == Player.Position2)
 			{
 				switch (type)
 				{
@@ -135,7 +135,7 @@ namespace Tempest.Client
 		/// </summary>
 		public static GdiBitmap GetPieceGraphicGdi(PieceType type, int player)
 		{
-			if (player == 0)
+			if (player == Player.Position0)
 			{
 				switch (type)
 				{
@@ -155,7 +155,7 @@ namespace Tempest.Client
 					return null;
 				}
 			}
-			else if (player == 1)
+			else if (player == Player.Position1)
 			{
 				switch (type)
 				{
@@ -175,7 +175,7 @@ namespace Tempest.Client
 					return null;
 				}
 			}
-			else if (player == 2)
+			else if (player == Player.Position2)
 			{
 				switch (type)
 				{
@@ -195,7 +195,7 @@ namespace Tempest.Client
 					return null;
 				}
 			}
-			else if (player == 3)
+			else if (player == Player.Position3)
 			{
 				switch (type)
 				{

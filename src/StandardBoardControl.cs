@@ -36,9 +36,9 @@ namespace Tempest.Client {
 
             int buttonBaseX = 24 + boardXOffset + squareSize * board.Width;
             // rotated side
-            playerButtons[0].Location = new Point(buttonBaseX, perspective <= 0 ? boardYOffset + squareSize * (board.Height - 2) : boardYOffset);
+            playerButtons[0].Location = new Point(buttonBaseX, perspective <= Player.Position0 ? boardYOffset + squareSize * (board.Height - 2) : boardYOffset);
             // my side
-            playerButtons[1].Location = new Point(buttonBaseX, perspective <= 0 ? boardYOffset : boardYOffset + squareSize * (board.Height - 2));
+            playerButtons[1].Location = new Point(buttonBaseX, perspective <= Player.Position0 ? boardYOffset : boardYOffset + squareSize * (board.Height - 2));
 
             int availableHeight = playerButtons[0].Location.Y - (playerButtons[1].Location.Y + playerButtons[1].Size.Height);
             int topUIYOffset = playerButtons[1].Location.Y + playerButtons[1].Size.Height + (availableHeight / 2 - 86);
