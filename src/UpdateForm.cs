@@ -358,8 +358,6 @@ namespace Tempest.Client {
                     writer.Formatting = Formatting.Indented;
                     this.serverVersionFile.WriteContentTo(writer);
                     writer.Close();
-                    fs.Close();
-                    fs.Dispose();
                 }
             } catch (Exception) {
                 // no big deal, it's just a config file
